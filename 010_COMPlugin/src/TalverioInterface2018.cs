@@ -22,18 +22,18 @@ namespace COMPlugin
 
         public static void RegisterSingleton()
         {
-            COMPluginInterface.TalverioInterface2018.RegisterSingleton();
+            COMPluginInterface.TalverioInterface2016.RegisterSingleton();
             // Registration and subscription are paired with UnregisterSingleton; calling this
             // twice adds ExecFunction twice and each command would run twice.
-            COMPluginInterface.TalverioInterface2018.ExecFunctionEvent += new COMPluginInterface.TalverioInterface2018.ExecFunctionHandler(ExecFunction);
+            COMPluginInterface.TalverioInterface2016.ExecFunctionEvent += new COMPluginInterface.TalverioInterface2016.ExecFunctionHandler(ExecFunction);
 		}
 
         public static void UnregisterSingleton()
         {
-            COMPluginInterface.TalverioInterface2018.UnregisterSingleton();
+            COMPluginInterface.TalverioInterface2016.UnregisterSingleton();
             // A new delegate to the same static method still removes the earlier subscription,
             // because delegates compare by target and method.
-            COMPluginInterface.TalverioInterface2018.ExecFunctionEvent -= new COMPluginInterface.TalverioInterface2018.ExecFunctionHandler(ExecFunction);
+            COMPluginInterface.TalverioInterface2016.ExecFunctionEvent -= new COMPluginInterface.TalverioInterface2016.ExecFunctionHandler(ExecFunction);
 		}
 
         public static void ExecFunction(String name, params object[] args)

@@ -8,7 +8,7 @@ namespace COMPlugin // DO NOT CHANGE THE NAME SPACE!!!
     /// The plugin implementation class.
     /// </summary>
     [ComVisible(false)]
-    public class ServerPlugin : ISD.Plugin.PluginBase
+    public class ServerPlugin : PluginBase
     {
         /// <summary>
         /// Override this method to additionally initialize the plugin on host startup.

@@ -44,16 +44,16 @@ namespace COMPlugin
         /// </summary>
         public static void RegisterSingleton()
         {
-            COMPluginInterface.TalverioInterface2019.RegisterSingleton();
-            COMPluginInterface.TalverioInterface2019.ExecFunctionEvent += ExecFunction;
+            COMPluginInterface.TalverioInterface2020.RegisterSingleton();
+            COMPluginInterface.TalverioInterface2020.ExecFunctionEvent += ExecFunction;
         }
         /// <summary>
         /// Unregisters before unsubscribing, mirroring RegisterSingleton in reverse order.
         /// </summary>
         public static void UnregisterSingleton()
         {
-            COMPluginInterface.TalverioInterface2019.UnregisterSingleton();
-            COMPluginInterface.TalverioInterface2019.ExecFunctionEvent -= ExecFunction;
+            COMPluginInterface.TalverioInterface2020.UnregisterSingleton();
+            COMPluginInterface.TalverioInterface2020.ExecFunctionEvent -= ExecFunction;
         }
         #endregion
 
