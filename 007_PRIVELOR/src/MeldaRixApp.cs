@@ -152,7 +152,7 @@ namespace PRIVELOR
 				// succeeds; otherwise the command pipeline is cleared.
 				switch (command_id)
 				{
-					case (int)MESSAGE_CONTENTS.LINE:
+					case (int)PROTO_CMD_DATA_NAMES.NEW_LINE_4:
 					{
 						double[] buffer1 = new double[3];
 						double[] buffer2 = new double[3];
@@ -165,7 +165,7 @@ namespace PRIVELOR
 					}
 					break;
 						
-					case (int)MESSAGE_CONTENTS.POLYLINE:
+					case (int)PROTO_CMD_DATA_NAMES.NEW_PLINE_5:
 					{
 						double[] buffer1 = new double[3];
 						// Passed by ref so the decoder can return an array of any length. The
@@ -179,7 +179,7 @@ namespace PRIVELOR
 					}
 					break;
 						
-					case (int)MESSAGE_CONTENTS.CIRCLE:
+					case (int)PROTO_CMD_DATA_NAMES.NEW_CIRCLE_6:
 					{
 						double[] buffer1 = new double[3]; // center coords
 						double[] buffer2 = new double[3]; // normal
@@ -193,7 +193,7 @@ namespace PRIVELOR
 					}
 					break;
 						
-					case (int)MESSAGE_CONTENTS.POINT:
+					case (int)PROTO_CMD_DATA_NAMES.NEW_POINT_7:
 					{
 						double[] buffer1 = new double[3];
 						if (m_sharedMemoryWrapper.decode3DPoint(buffer1))
@@ -207,7 +207,7 @@ namespace PRIVELOR
 					}
 					break;
 						
-					case (int)MESSAGE_CONTENTS.POINTS:
+					case (int)PROTO_CMD_DATA_NAMES.NEW_POINTS_8:
 					{
 						double[] buffer1 = new double[3];
 						if (m_sharedMemoryWrapper.decode3DPoints(ref buffer1))
@@ -220,7 +220,7 @@ namespace PRIVELOR
 					}
 					break;
 						
-					case (int)MESSAGE_CONTENTS.POLYGON:
+					case (int)PROTO_CMD_DATA_NAMES.NEW_POLYGON_9:
 					{
 						double[] buffer1 = new double[1];
 						if (m_sharedMemoryWrapper.decode3DPolygon(ref buffer1))
@@ -232,7 +232,7 @@ namespace PRIVELOR
 					}
 					break;
 						
-					case (int)MESSAGE_CONTENTS.SPHERE:
+					case (int)PROTO_CMD_DATA_NAMES.NEW_SPHERE_10:
 					{
 						double[] buffer1 = new double[3];
 						double buffer2 = 1.0;
@@ -245,7 +245,7 @@ namespace PRIVELOR
 					}
 					break;
 						
-					case (int)MESSAGE_CONTENTS.BOX:
+					case (int)PROTO_CMD_DATA_NAMES.NEW_BOX_11:
 					{
 						double[] buffer1 = new double[3];
 						// These defaults are passed in with the call, so they stand wherever the
@@ -262,7 +262,7 @@ namespace PRIVELOR
 					}
 					break;
 						
-					case (int)MESSAGE_CONTENTS.CYLINDER:
+					case (int)PROTO_CMD_DATA_NAMES.NEW_CYLINDER_12:
 					{
 						double[] buffer1 = new double[3]; // Center of base
 						double[] buffer2 = new double[3] { 1.0, 0.0, 0.0 }; // Cylinder Axis
@@ -276,7 +276,7 @@ namespace PRIVELOR
 					}
 					break;
 						
-					case (int)MESSAGE_CONTENTS.QUADMESH:
+					case (int)PROTO_CMD_DATA_NAMES.NEW_QUAD_MESH_13:
 					{
 						double[] buffer1 = new double[1];
 						UInt32[] buffer2 = new UInt32[1];
@@ -291,7 +291,7 @@ namespace PRIVELOR
 					}
 					break;
 						
-					case (int)MESSAGE_CONTENTS.FLEXTUBE:
+					case (int)PROTO_CMD_DATA_NAMES.NEW_FLEX_TUBE_14:
 					{
 						double[] buffer1 = new double[1];
 						double buffer2 = 1.0;
@@ -304,7 +304,7 @@ namespace PRIVELOR
 					}
 					break;
 						
-					case (int)MESSAGE_CONTENTS.ARC:
+					case (int)PROTO_CMD_DATA_NAMES.NEW_ARC_15:
 					{
 						double[] buffer1 = new double[3];
 						double[] buffer2 = new double[3] { 1.0, 0.0, 0.0 };
@@ -318,7 +318,7 @@ namespace PRIVELOR
 					}
 					break;
 						
-					case (int)MESSAGE_CONTENTS.BEND:
+					case (int)PROTO_CMD_DATA_NAMES.NEW_BEND_16:
 					{
 						double[] buffer1 = new double[3];
 						double[] buffer2 = new double[3] { 1.0, 0.0, 0.0 };
@@ -334,7 +334,7 @@ namespace PRIVELOR
 						break;
 					}
 						
-					case (int)MESSAGE_CONTENTS.EXTRUSION:
+					case (int)PROTO_CMD_DATA_NAMES.NEW_EXTRUSION_17:
 					{
 						double[] buffer1 = new double[1];
 						double buffer2 = 1.0;
@@ -352,7 +352,7 @@ namespace PRIVELOR
 						break;
 					}
 						
-					case (int)MESSAGE_CONTENTS.CLEARSCREEN:
+					case (int)PROTO_CMD_DATA_NAMES.CLEAR_POINTS_18:
 					{ 
 						m_sharedMemoryWrapper.clear_command_pipeline();
 						break;

@@ -730,10 +730,10 @@ namespace PRIVELOR
             List<XYZ> triangle = new List<XYZ>(3);
 
             // When the end direction turns more than about 25.8° from the start (dot below 0.9),
-            // leftAxis is replaced by their cross product. That keeps it perpendicular to both
-            // ends.
+            // leftAxis is replaced by their normalized cross product. That keeps it perpendicular
+            // to both ends.
             if (start_normal.DotProduct(end_normal) < 0.9)
-                leftAxis = start_normal.CrossProduct(end_normal);
+                leftAxis = start_normal.CrossProduct(end_normal).Normalize();
 
             XYZ up = start_normal.CrossProduct(leftAxis).Normalize();
 

@@ -160,6 +160,7 @@ namespace PRIVELOR
             // At least two points are needed to form the first segment.
             if (xyzList.Count < 2)
             {
+                t.RollBack();
                 return;
             }
 
@@ -500,7 +501,7 @@ namespace PRIVELOR
             {
                 double lineLineDist_0 = 0;
                 double lineLineDist_1 = 0;
-                XYZ lineLine = S_Math.LineLineMinimalDistance(i, i_norm, j, -j_norm, ref lineLineDist_0, ref lineLineDist_1);
+                double lineLine = S_Math.LineLineMinimalDistance(i, i_norm, j, -j_norm, ref lineLineDist_0, ref lineLineDist_1);
                 if (!lineLine.Equals(null) && !lineLineDist_0.Equals(null) && lineLineDist_0 > 0.1)
                 {
                     // mid is the point on the tangent line through i that lies closest to the
@@ -649,7 +650,7 @@ namespace PRIVELOR
 
             float angle = (float)Math.Acos(dir_1.DotProduct(dir_2));
             // The maximum angle between consecutive path points is 15°.
-            const float m_maxAngle = 15.0f / 180.0f * (float)S_Math.PI;
+            const float m_maxAngle = 15.0f / 180.0f * (float)Math.PI;
 
             List<XYZ> path = new List<XYZ>();
             path.Add(start);
@@ -768,7 +769,7 @@ namespace PRIVELOR
 
             if (start_normal.DotProduct(end_normal) < 0.9)
             {
-                leftAxis = start_normal.CrossProduct(end_normal);
+                leftAxis = start_normal.CrossProduct(end_normal).Normalize();
             }
 
             XYZ upAxis = start_normal.CrossProduct(leftAxis).Normalize();

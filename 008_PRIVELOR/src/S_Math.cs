@@ -59,19 +59,19 @@ namespace PRIVELOR
         }
 
         /// <summary>
-        /// Picks the axis with the smallest signed component of x as helper. x = (0,0,1) picks
+        /// Picks the axis with the smallest absolute component of x as helper. x = (0,0,1) picks
         /// (1,0,0), giving y = (0,1,0) and z = (1,0,0); x × y is then -z.
         /// </summary>
         public static void CreateOrthoBasis(XYZ x_in, out XYZ y_out, out XYZ z_out) {
             XYZ x = x_in.Normalize();
             XYZ up = new XYZ(1, 0, 0);
 
-            if (x[1] < x[0]) {
-                if (x[2] < x[1])
+            if (Math.Abs(x[1]) < Math.Abs(x[0])) {
+                if (Math.Abs(x[2]) < Math.Abs(x[1]))
                     up = new XYZ(0, 0, 1);
                 else
                     up = new XYZ(0, 1, 0);
-            } else if (x[2] < x[0]) {
+            } else if (Math.Abs(x[2]) < Math.Abs(x[0])) {
                  up = new XYZ(0, 0, 1);
             }
 
