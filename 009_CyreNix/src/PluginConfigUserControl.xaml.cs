@@ -30,7 +30,7 @@ namespace CyreNix
         public ExportTypeEnum Config_pointcloudExportType
         {
             get { return _pointcloudExportType; }
-            set { _pointcloudExportType = value; OnPropertyChanged("Config_pointCloudExportType"); }
+            set { _pointcloudExportType = value; OnPropertyChanged("Config_pointcloudExportType"); }
         }
         private uint _maxNrOfPoints = 1000;
         public uint Config_MaxNrOfPoints
