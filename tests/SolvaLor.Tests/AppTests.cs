@@ -1,0 +1,13 @@
+using Xunit;
+
+namespace PRIVELOR.Tests
+{
+    public partial class ObjectFactoryTests
+    {
+        [Fact]
+        public void On_IdlingBuildsEachMessageUntilOff()
+        {
+            ReceiveWhileOn(new SolvaLorApp(), new Talverio2RevitApp_On_Off_Toggled_Command());
+        }
+    }
+}
