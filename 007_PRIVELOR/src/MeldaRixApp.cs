@@ -101,16 +101,16 @@ namespace PRIVELOR
 			ToggleButton currentState = m_enabled_radioButtonGroup.Current;
 			if(currentState == m_on_tb)
 			{
-				// A wrapper is created only when none exists, so choosing On again reuses the
-				// current connection.
+				// A wrapper is created and the handler subscribed only when none exists, so choosing
+				// On again reuses the current connection and handler.
 				if(m_sharedMemoryWrapper == null)
 				{
 					m_sharedMemoryWrapper = new SharedMemoryWrapper();
 					m_sharedMemoryWrapper.enableSharedMemoryAccess();
-				}
 
-				// subscribe to idle event
-				uiapp.Idling += m_eventHandler;
+					// subscribe to idle event
+					uiapp.Idling += m_eventHandler;
+				}
 			}
 			else if(currentState == m_off_tb)
 			{
@@ -132,10 +132,10 @@ namespace PRIVELOR
 			if(uiapp == null)
 				return;
 
-			// Zero means no message is waiting, and nothing is built. Any other value picks the
-			// decoder below.
+			// Zero means no message is waiting, and nothing is built; with no document open a
+			// waiting message stays until one is. Any other value picks the decoder below.
 			int command_id = m_sharedMemoryWrapper.test_messageLoop();
-			if (command_id == 0)
+			if (command_id == 0 || uiapp.ActiveUIDocument == null)
 			{
 				
 			}

@@ -162,11 +162,11 @@ namespace PRIVELOR
             {
                 Line newLine = Line.CreateBound(points[i - 1], points[i]);
                 
-                // This is a dot product despite the variable name. A value of 1 means the new
-                // segment runs in exactly the same direction, so the current sketch plane still
-                // contains it.
+                // This is a dot product despite the variable name. A value of 1 or -1, within
+                // rounding, means the new segment runs along the same line, forward or back, so the
+                // current sketch plane still contains it.
                 double cross = line.Direction.DotProduct(newLine.Direction); 
-                if (cross < 1)
+                if (Math.Abs(cross) < 1 - 1e-9)
                 {
                     // The cross product of two consecutive directions is normal to the plane
                     // holding both segments. The new sketch plane goes through their shared point,
@@ -283,7 +283,7 @@ namespace PRIVELOR
             builder.OpenConnectedFaceSet(false);
 
             List<XYZ> triangle = new List<XYZ>(3);
-            for (int i = 0; i < points_phi; i++)
+            for (int i = 0; i < iterations_phi; i++)
             {
                 float cur_sin_phi = (float)System.Math.Sin((double)actual_phi) * scale;
                 float next_sin_phi = (float)System.Math.Sin((double)(actual_phi + interval_phi)) * scale;
@@ -566,18 +566,19 @@ namespace PRIVELOR
 
             // arcmid below is m pushed out onto the circle at distance radius from center, so
             // Arc.Create receives a point on that circle.
-            XYZ center = s + (e - m);
-            double radius = (s - center).GetLength();
+            XYZ center = XYZ.Zero;
+            XYZ normal = XYZ.Zero;
+            double radius = 0;
+            if (false == S_Math.Calculate3DCircleFrom3Points(s, m, e, ref center, ref radius, ref normal))
+                return;
 
             var arcmid = center + ((m - center).Normalize())*radius;
 
             Transaction tr = new Transaction(m_doc, "3d ARC");
             tr.Start();
 
-            // The plane normal comes from the two radii to the start and end points. The sketch
-            // plane must contain the arc for NewModelCurve.
-            XYZ normal = (s - center).Normalize().CrossProduct((e - center).Normalize()).Normalize();
-
+            // The plane normal is the circle's. The sketch plane must contain the arc for
+            // NewModelCurve.
             Plane plane = m_app.Create.NewPlane(normal, center);
             
             Arc arc = Arc.Create(s,e,arcmid);
@@ -694,7 +695,6 @@ namespace PRIVELOR
 
             // This closes the loop back to the first point.
             loopList2.Add(Line.CreateBound(bottomPolygon[bottomPolygon.Count - 1], bottomPolygon[0]));
-            loopList2.Add(Line.CreateBound(bottomPolygon[0], bottomPolygon[1]));
 
             CurveLoop curveLoop2 = CurveLoop.Create(loopList2);
             List<CurveLoop> loopList3 = new List<CurveLoop>();

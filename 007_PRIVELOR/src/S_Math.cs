@@ -220,6 +220,11 @@ namespace PRIVELOR
         t2 = normal.CrossProduct( n1 );
       }
 
+      // Unit bisector directions keep the parallel test below from taking a narrow angle for
+      // parallel lines: |t| is the sine of the angle between the sides.
+      t1 = t1.Normalize();
+      t2 = t2.Normalize();
+
       double u = 0.0;
       double v = 0.0;
 

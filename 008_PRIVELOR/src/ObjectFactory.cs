@@ -179,9 +179,9 @@ namespace PRIVELOR
 
                 // Check, if angle diffes too much
                 double dotProduct = line_1.Direction.DotProduct(line_2.Direction);
-                // A dot product of exactly 1.0 means the two unit directions are parallel, and the
-                // current plane still contains the new segment.
-                if (dotProduct < 1.0)
+                // A dot product of 1.0 or -1.0, within rounding, means the two unit directions are
+                // parallel, and the current plane still contains the new segment.
+                if (Math.Abs(dotProduct) < 1.0 - 1e-9)
                 {
                     XYZ normalVector_2 = line_1.Direction.CrossProduct(line_2.Direction);
                     // A new plane is created at the shared vertex whenever the normal of the bend
@@ -310,7 +310,7 @@ namespace PRIVELOR
             builder.OpenConnectedFaceSet(false);
             List<XYZ> xyzList = new List<XYZ>(3);
 
-            for (int i = 0; i < lineCount; i += 1)
+            for (int i = 0; i < _u; i += 1)
             {
                 // a = sin(angle)·r is the offset along X. a0 = r − (1 − cos)·r = cos(angle)·r is
                 // the ring radius. At angle 0 this gives a = 0 and a0 = r.
@@ -597,19 +597,17 @@ namespace PRIVELOR
             Autodesk.Revit.DB.XYZ start = S_Math.MToFootPoint(new Autodesk.Revit.DB.XYZ(startPoint[0], startPoint[1], startPoint[2]));
             Autodesk.Revit.DB.XYZ end = S_Math.MToFootPoint(new Autodesk.Revit.DB.XYZ(endPoint[0], endPoint[1], endPoint[2]));
             Autodesk.Revit.DB.XYZ mid = S_Math.MToFootPoint(new Autodesk.Revit.DB.XYZ(midPoint[0], midPoint[1], midPoint[2]));
-            // center_temp = start + end − mid is the reflection of mid through the midpoint of
-            // start and end.
-            Autodesk.Revit.DB.XYZ center_temp = start + (end - mid);
-
-            double r_temp = (start - center_temp).GetLength();
+            // center_temp is the center of the circle through start, mid and end.
+            Autodesk.Revit.DB.XYZ center_temp = Autodesk.Revit.DB.XYZ.Zero;
+            Autodesk.Revit.DB.XYZ n = Autodesk.Revit.DB.XYZ.Zero;
+            double r_temp = 0;
+            if (!S_Math.Calculate3DCircleFrom3Points(start, mid, end, ref center_temp, ref r_temp, ref n))
+                return;
             // next lies in the direction of mid, at the distance of start from center_temp.
             // Arc.Create uses it as the point on the arc.
             Autodesk.Revit.DB.XYZ next = center_temp + (mid - center_temp).Normalize() * r_temp;
 
-            // The plane normal comes from the directions of start and end as seen from
-            // center_temp.
-            Autodesk.Revit.DB.XYZ n = (start - center_temp).Normalize().CrossProduct((end - center_temp).Normalize()).Normalize();
-
+            // The plane normal n is the circle's.
             Transaction t = new Transaction(m_doc, "3d ARC");
             t.Start();
 
@@ -732,7 +730,6 @@ namespace PRIVELOR
             for (int i = 0; i < pts_1.Count - 1; ++i)
                 curves.Add(Autodesk.Revit.DB.Line.CreateBound(pts_1[i], pts_1[i + 1]));
             curves.Add(Autodesk.Revit.DB.Line.CreateBound(pts_1[pts_1.Count - 1], pts_1[0]));
-            curves.Add(Autodesk.Revit.DB.Line.CreateBound(pts_1[0], pts_1[1]));
             CurveLoop contours = Autodesk.Revit.DB.CurveLoop.Create(curves);
 
             // The extrusion only yields the side mesh. The two caps are added below as separate

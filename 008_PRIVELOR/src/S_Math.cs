@@ -145,6 +145,11 @@ namespace PRIVELOR
                 }
             }
 
+            // Unit bisector directions keep the parallel test below from taking a narrow angle for
+            // parallel lines: |d| is the sine of the angle between the edges.
+            d0 = d0.Normalize();
+            d1 = d1.Normalize();
+
             double rlen0 = 0;
             double rlen1 = 0;
             // The value is a squared distance, so the bisectors must pass within 0.01 of each

@@ -157,11 +157,12 @@ namespace PRIVELOR
 
       // as the default behaviour of idle we should set the request for another idle event
 
-      if (messageType != (int)shmemwrapper.PROTO_CMD_DATA_NAMES.INVALID_INVALID_0)
+      // With no document open, a waiting message stays until one is.
+      if (messageType != (int)shmemwrapper.PROTO_CMD_DATA_NAMES.INVALID_INVALID_0 && null != app.ActiveUIDocument)
       {
         Autodesk.Revit.ApplicationServices.Application app2 = app.Application;
         // A new factory is built for each message so it always targets whichever document is
-        // active at that moment. This assumes an active document exists while the toggle is on.
+        // active at that moment.
         ObjectFactory objFactory = new ObjectFactory(app.ActiveUIDocument.Document, app2);
 
         switch (messageType)

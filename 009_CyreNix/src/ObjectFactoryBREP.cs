@@ -757,6 +757,11 @@ namespace CyreNix
         /// </summary>
         public override void createTranslationBody(uint nrPolygonPoints, double[] polygon2DCoordinates_xy, double length, double[] orign_xyz, double[] left_xyz, double[] up_xyz, double[] direction_xyz)
         {
+            if (m_partDoc == null || m_transGeom == null)
+            {
+                return;
+            }
+
             // polygon2DCoordinates_xy holds x,y pairs in that plane and needs 2 * nrPolygonPoints
             // entries.
             Inventor.PartComponentDefinition oCompDef = m_partDoc.ComponentDefinition;

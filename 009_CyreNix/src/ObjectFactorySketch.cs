@@ -198,7 +198,7 @@ namespace CyreNix
                 // Each segment starts at the previous line's end point, so consecutive segments
                 // share a sketch point; only the new end point is grounded because the shared
                 // start point was already grounded.
-                line = m_sketch3D.SketchLines3D.AddByTwoPoints(line.EndPoint, vertices[i + 1], false, opt1);
+                line = m_sketch3D.SketchLines3D.AddByTwoPoints(line.EndSketchPoint, vertices[i + 1], false, opt1);
                 if (config_lockSketchElements == true)
                 {
                     m_sketch3D.GeometricConstraints3D.AddGround(line.EndSketchPoint);

@@ -87,10 +87,11 @@ namespace CyreNix
         }
 
         /// <summary>
-        /// m_partDoc is not cleared, so a part document from an earlier prepare stays referenced.
+        /// Releases the references so the create methods do nothing until prepare is called again.
         /// </summary>
         public override bool cleanUp()
         {
+            m_partDoc = null;
             m_ComponentDef = null;
             m_transGeom = null;
             m_TransBRep = null;

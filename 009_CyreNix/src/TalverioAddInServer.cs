@@ -221,6 +221,7 @@ namespace CyreNix
                 int meshExpMaxFaces = (int)registryKey.GetValue("MeshExportMaxFaces", 250);
                 // The setter clamps the value to 1..3000.
                 this.Config_MaxFacesForMeshExport = (uint)meshExpMaxFaces;
+                registryKey.Close();
             }
         }
 
@@ -268,7 +269,6 @@ namespace CyreNix
                         break;
                 }
                 registryKey.SetValue("MeshExportMaxFaces", (int)this.Config_MaxFacesForMeshExport);
-                // The key is closed only on the save path.
                 registryKey.Close();
             }
         }

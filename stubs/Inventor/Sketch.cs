@@ -35,7 +35,7 @@ namespace Inventor
 
     public class SketchLine3D : SketchEntity3D
     {
-        public SketchLine3D(Point startPoint, Point endPoint) { StartSketchPoint = new SketchPoint3D(startPoint); EndSketchPoint = new SketchPoint3D(endPoint); }
+        public SketchLine3D(SketchPoint3D startSketchPoint, SketchPoint3D endSketchPoint) { StartSketchPoint = startSketchPoint; EndSketchPoint = endSketchPoint; }
         public SketchPoint3D StartSketchPoint { get; }
         public SketchPoint3D EndSketchPoint { get; }
         public Point StartPoint => StartSketchPoint.Geometry;
@@ -60,9 +60,10 @@ namespace Inventor
 
     public class SketchLines3D : List<SketchLine3D>
     {
-        public SketchLine3D AddByTwoPoints(Point startPoint, Point endPoint, bool flag, object option = null)
+        /// <summary>Each end is a Point, which gets a new sketch point, or a sketch point, which the line shares.</summary>
+        public SketchLine3D AddByTwoPoints(object startPoint, object endPoint, bool flag, object option = null)
         {
-            SketchLine3D line = new SketchLine3D(startPoint, endPoint);
+            SketchLine3D line = new SketchLine3D(startPoint as SketchPoint3D ?? new SketchPoint3D((Point)startPoint), endPoint as SketchPoint3D ?? new SketchPoint3D((Point)endPoint));
             Add(line);
             return line;
         }

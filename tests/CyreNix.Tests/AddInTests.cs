@@ -71,6 +71,7 @@ namespace CyreNix.Tests
             Assert.Equal("(100, 200, 300)", Sketch.SketchLines3D[0].EndPoint.ToString());
             done(() => Send(NEW_PLINE_5, 0, 0, 0, 1, 0, 0, 1, 1, 0, 1, 1, 1));
             Assert.Equal(4, Sketch.SketchLines3D.Count);
+            Assert.Same(Sketch.SketchLines3D[2].EndSketchPoint, Sketch.SketchLines3D[3].StartSketchPoint);
             done(() => Send(NEW_CIRCLE_6, 0, 0, 0, 1, 0, 0, 0, 1, 0));
             Assert.Single(Sketch.SketchCircles3D);
             done(() => Send(NEW_POINT_7, 1, 1, 1));

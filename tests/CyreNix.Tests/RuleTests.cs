@@ -42,6 +42,22 @@ namespace CyreNix.Tests
             Assert.Equal(2, sketch.GeometricConstraints3D.Count);
         }
 
+        [Fact]
+        public void FactoriesBuildNothingForAnAssembly()
+        {
+            Inventor.Application part = InventorHost.Program.CreateApplication();
+            Inventor.Application assembly = new Inventor.Application(new AssemblyDocument());
+            var graphics = new ObjectFactoryTransientGeometry();
+            Assert.True(graphics.prepare(ref part));
+            graphics.cleanUp();
+            Assert.True(graphics.prepare(ref assembly));
+            graphics.createPoints(1, new double[] { 1, 2, 3 });
+            Assert.Empty(((AssemblyDocument)assembly.ActiveDocument).ComponentDefinition.ClientGraphicsCollection);
+            var brep = new ObjectFactoryBREP();
+            Assert.True(brep.prepare(ref assembly));
+            brep.createTranslationBody(3, new double[] { 0, 0, 1, 0, 1, 1 }, 1, new double[3], new double[] { 1, 0, 0 }, new double[] { 0, 1, 0 }, new double[] { 0, 0, 1 });
+        }
+
         // Corners 0..3 of a unit square, and 4 within 0.00001 of corner 0.
         [Theory]
         [InlineData(new uint[] { 0, 1, 2, 3 }, 1u, 5, "(0, 0, 0)")]
