@@ -135,7 +135,7 @@ namespace PRIVELOR
 			// Zero means no message is waiting, and nothing is built; with no document open a
 			// waiting message stays until one is. Any other value picks the decoder below.
 			int command_id = m_sharedMemoryWrapper.test_messageLoop();
-			if (command_id == 0 || uiapp.ActiveUIDocument == null)
+			if (command_id == (int)PROTO_CMD_DATA_NAMES.INVALID_INVALID_0 || uiapp.ActiveUIDocument == null)
 			{
 				
 			}
