@@ -51,8 +51,8 @@ namespace PRIVELOR
       // The handler is created once at startup. Toggle adds and removes this exact instance, so it
       // must not be rebuilt.
       m_eventHandler = new EventHandler<Autodesk.Revit.UI.Events.IdlingEventArgs>(this.OnIdle);
-      Assembly a = System.Reflection.Assembly.GetExecutingAssembly();
-      string ax = a.Location;
+      Assembly thisAssembly = System.Reflection.Assembly.GetExecutingAssembly();
+      string commandAssemblyPath = thisAssembly.Location;
 
       Autodesk.Revit.UI.RibbonPanel ribbonPanel = application.CreateRibbonPanel("Talverio");
       Autodesk.Revit.UI.RadioButtonGroupData radioButtonGroupData = new Autodesk.Revit.UI.RadioButtonGroupData("radioGroup");
@@ -63,12 +63,12 @@ namespace PRIVELOR
       Autodesk.Revit.UI.ToggleButtonData toggleButtonData1;
       // Both buttons run the same command. The command decides what to do from the radio group's
       // current selection, not from which button was pressed.
-      toggleButtonData1 = new Autodesk.Revit.UI.ToggleButtonData("On_Button", "On", ax, typeof(Talverio2RevitApp_On_Off_Toggled_Command).FullName) { ToolTip = "Enable receiving data from Scan Modeler" };
+      toggleButtonData1 = new Autodesk.Revit.UI.ToggleButtonData("On_Button", "On", commandAssemblyPath, typeof(Talverio2RevitApp_On_Off_Toggled_Command).FullName) { ToolTip = "Enable receiving data from Scan Modeler" };
 
-      Autodesk.Revit.UI.ToggleButtonData toggleButtonData2 = new Autodesk.Revit.UI.ToggleButtonData("Off_Button", "Off", ax, typeof(Talverio2RevitApp_On_Off_Toggled_Command).FullName) { ToolTip = "Disable receiving data from Scan Modeler" };
+      Autodesk.Revit.UI.ToggleButtonData toggleButtonData2 = new Autodesk.Revit.UI.ToggleButtonData("Off_Button", "Off", commandAssemblyPath, typeof(Talverio2RevitApp_On_Off_Toggled_Command).FullName) { ToolTip = "Disable receiving data from Scan Modeler" };
 
-      Stream manifestAddress = a.GetManifestResourceStream("SolvaLor.privelor.png");
-      Stream manifestAddress_uninst = a.GetManifestResourceStream("SolvaLor.privelor_uninst.png");
+      Stream manifestAddress = thisAssembly.GetManifestResourceStream("SolvaLor.privelor.png");
+      Stream manifestAddress_uninst = thisAssembly.GetManifestResourceStream("SolvaLor.privelor_uninst.png");
 
       BitmapImage bitmapImage = new BitmapImage();
       bitmapImage.BeginInit();
