@@ -160,10 +160,10 @@ namespace PRIVELOR
       // With no document open, a waiting message stays until one is.
       if (messageType != (int)shmemwrapper.PROTO_CMD_DATA_NAMES.INVALID_INVALID_0 && null != app.ActiveUIDocument)
       {
-        Autodesk.Revit.ApplicationServices.Application app2 = app.Application;
+        Autodesk.Revit.ApplicationServices.Application application = app.Application;
         // A new factory is built for each message so it always targets whichever document is
         // active at that moment.
-        ObjectFactory objFactory = new ObjectFactory(app.ActiveUIDocument.Document, app2);
+        ObjectFactory objFactory = new ObjectFactory(app.ActiveUIDocument.Document, application);
 
         switch (messageType)
         {
