@@ -77,8 +77,7 @@ namespace PRIVELOR
     public int ReadPoints( PointCloudFilter rFilter, ElementId viewId, IntPtr buffer, int nBufferSize )
     {
       // Revit expects the number of points written into buffer, at most nBufferSize.
-      int c = ReadSomePoints( rFilter, buffer, nBufferSize, 0 );
-      return c;
+      return ReadSomePoints( rFilter, buffer, nBufferSize, 0 );
     }
 
     #endregion
