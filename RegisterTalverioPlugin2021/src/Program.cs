@@ -33,9 +33,9 @@ namespace RegisterCOMPlugin
             int rc;
             try
             {
-                string programFilesX86 = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                string pluginDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 // The host executable is expected one folder above the plugin directory.
-                string hicadPath = Path.Combine(programFilesX86, "..\\hicad.exe");
+                string hicadPath = Path.Combine(pluginDir, "..\\hicad.exe");
                 if (!File.Exists(hicadPath))
                 {
                     Console.WriteLine("hicad.exe not found at " + hicadPath);
@@ -48,19 +48,19 @@ namespace RegisterCOMPlugin
                     is64bit = is64bit2 == true;
                 // The regasm bitness must match the host process, so the runtime folder is
                 // switched between Framework and Framework64 whatever bitness this tool runs as.
-                string win64dir = RuntimeEnvironment.GetRuntimeDirectory().ToLowerInvariant();
-                if (is64bit && win64dir.IndexOf("framework64", StringComparison.OrdinalIgnoreCase) == -1)
-                    win64dir = win64dir.Replace("framework", "framework64");
-                if (!is64bit &&win64dir.IndexOf("framework64", StringComparison.OrdinalIgnoreCase) != -1) 
-                    win64dir = win64dir.Replace("framework64", "framework");
+                string frameworkDir = RuntimeEnvironment.GetRuntimeDirectory().ToLowerInvariant();
+                if (is64bit && frameworkDir.IndexOf("framework64", StringComparison.OrdinalIgnoreCase) == -1)
+                    frameworkDir = frameworkDir.Replace("framework", "framework64");
+                if (!is64bit &&frameworkDir.IndexOf("framework64", StringComparison.OrdinalIgnoreCase) != -1) 
+                    frameworkDir = frameworkDir.Replace("framework64", "framework");
 
-                string regasmPath = Path.Combine(win64dir, "regasm.exe");
+                string regasmPath = Path.Combine(frameworkDir, "regasm.exe");
                 if (!File.Exists(regasmPath))
                 {
                     Console.WriteLine("regasm.exe not found at " + regasmPath);
                     return 1;
                 }
-                string asmPath = Path.Combine(programFilesX86, InterfaceName + ".dll");
+                string asmPath = Path.Combine(pluginDir, InterfaceName + ".dll");
                 
                 if(!File.Exists(asmPath))
                 {
@@ -68,7 +68,7 @@ namespace RegisterCOMPlugin
                     return 1;
                 }
                 // Quoted because the plugin path may contain spaces.
-                string comPath = "\"" + programFilesX86 + "\\TalverioPluginIF2021.dll\"";
+                string comPath = "\"" + pluginDir + "\\TalverioPluginIF2021.dll\"";
 
                 // /tlb is passed in both modes so the type library is exported on register and
                 // removed on unregister.
