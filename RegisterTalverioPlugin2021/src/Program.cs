@@ -43,9 +43,9 @@ namespace RegisterCOMPlugin
                 }
                 bool is64bit = false;
                 // A null result (unreadable or unrecognised machine type) falls back to 32-bit.
-                bool? is64bit2 = PEHeader.Is64Bit(hicadPath);
-                if (is64bit2.HasValue)
-                    is64bit = is64bit2 == true;
+                bool? is64bitOrNull = PEHeader.Is64Bit(hicadPath);
+                if (is64bitOrNull.HasValue)
+                    is64bit = is64bitOrNull == true;
                 // The regasm bitness must match the host process, so the runtime folder is
                 // switched between Framework and Framework64 whatever bitness this tool runs as.
                 string frameworkDir = RuntimeEnvironment.GetRuntimeDirectory().ToLowerInvariant();
