@@ -73,12 +73,12 @@ namespace RegisterCOMPlugin
                 }
 
                 // /tlb to register. Note the obligatory quotes around the file path to take care of blanks in the path.
-                var args0 = "/tlb " +
+                var regasmArgs = "/tlb " +
                     ( unregister ? ( "/unregister \"" + currentFolder + '\\' + InterfaceName + ".dll\"" ) : ( '"' + currentFolder + '\\' + InterfaceName + ".dll\"" ) );
 
                 // UseShellExecute must be false so regasm writes into this console and the exit
                 // code can be read after WaitForExit.
-                var proc = Process.Start( new ProcessStartInfo( regasm, args0 ) { UseShellExecute = false } );
+                var proc = Process.Start( new ProcessStartInfo( regasm, regasmArgs ) { UseShellExecute = false } );
                 proc.WaitForExit();
                 var ret = proc.ExitCode;
                 if ( ret != 0 )
