@@ -82,8 +82,7 @@ namespace RegisterCOMPlugin
                     Console.WriteLine("regasm error " + result);
                 else
                 {
-                    string text = string.Format("{0} successfully {1} in {2} mode.", InterfaceName, unregister ? "unregistered" : "registered", is64 ? "64 bit" : "32 bit");
-                    Console.WriteLine(text);
+                    Console.WriteLine(string.Format("{0} successfully {1} in {2} mode.", InterfaceName, unregister ? "unregistered" : "registered", is64 ? "64 bit" : "32 bit"));
                 }
 
                 return result;
