@@ -140,7 +140,7 @@ namespace COMPlugin
         }
 		
 		#endregion
-        #region Nechness
+        #region implementation
         private static readonly object _syncObject = new object();
 
         /// <summary>
