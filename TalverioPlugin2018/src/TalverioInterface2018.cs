@@ -368,17 +368,17 @@ namespace COMPlugin
                 Context.ActiveScene.ActiveCoorSys = new CoordinateSystem(); // set to original coordinate system
                 // The cylinder height is |end - start|; for start (0,0,0) and end (0,0,5) the
                 // height is 5.
-                Vector3D xAxis = new Vector3D(startPoint, endPoint);
-                Part part = Context.CreatePart(new CylinderCreator(xAxis.Length.Value, radius), Context.ActiveScene.MainAssembly);
+                Vector3D axis = new Vector3D(startPoint, endPoint);
+                Part part = Context.CreatePart(new CylinderCreator(axis.Length.Value, radius), Context.ActiveScene.MainAssembly);
                 part.Name = "cylinder";
-                NormVector3D direction = new NormVector3D(xAxis, false);
-                NormVector3D yAxis = direction.CreateOrthogonal();
-                Vector3D _zAxis = direction.OuterProduct(yAxis);
-                NormVector3D zAxis = _zAxis.NormalizedVector;
+                NormVector3D direction = new NormVector3D(axis, false);
+                NormVector3D xAxis = direction.CreateOrthogonal();
+                Vector3D _yAxis = direction.OuterProduct(xAxis);
+                NormVector3D yAxis = _yAxis.NormalizedVector;
                 // The direction goes into the third column, which maps the creator's local Z axis
                 // onto start→end; any perpendicular pair of directions fills X and Y, because the
                 // cylinder is symmetric around its axis.
-                part.Apply(new Transformation(new Matrix4x4(new double[] { yAxis.X, zAxis.X, direction.X, startPoint.X, yAxis.Y, zAxis.Y, direction.Y, startPoint.Y, yAxis.Z, zAxis.Z, direction.Z, startPoint.Z, 0.0, 0.0, 0.0, 1.0 })));
+                part.Apply(new Transformation(new Matrix4x4(new double[] { xAxis.X, yAxis.X, direction.X, startPoint.X, xAxis.Y, yAxis.Y, direction.Y, startPoint.Y, xAxis.Z, yAxis.Z, direction.Z, startPoint.Z, 0.0, 0.0, 0.0, 1.0 })));
                 if (Context.ActiveScene.MainAssembly != null)
                     part.DisplaceTo(Context.ActiveScene.MainAssembly);
             }  // done for
