@@ -417,7 +417,7 @@ namespace COMPlugin
             try
             {
                 Context.ActiveScene.ActiveCoorSys = new CoordinateSystem();
-                var creator = new BlockCreator((OrientedExtent)new Extent((double)xAxis.Length), (OrientedExtent)new Extent((double)yAxis.Length), (OrientedExtent)new Extent((double)zAxis.Length));
+                var creator = new BlockCreator(new Extent((double)xAxis.Length), new Extent((double)yAxis.Length), new Extent((double)zAxis.Length));
                 var node = Context.CreatePart(creator);
                 node.Name = "box";
                 xAxis.Normalize();
