@@ -256,10 +256,10 @@ namespace PRIVELOR
         {
             var center_mm = S_Math.MToFootPoint(new XYZ(centerXYZ[0], centerXYZ[1], centerXYZ[2]));
             float r = (float)S_Math.MToFoot(radiusM);
-            float radius = (float)r;
+            float radius = r;
 
             XYZ center = center_mm;
-            float scale = (float)r * 1.0f;
+            float scale = r * 1.0f;
             bool flipped = false;
             // With flipped false, there are 14 φ steps of π/14 each, starting at φ = -π/2. That
             // gives π in total from pole to pole.
@@ -270,10 +270,10 @@ namespace PRIVELOR
             float start_phi = 0.0f;
             float real_length_phi = (flipped ? 1 : 2) * (length_phi - start_phi);
             float interval_phi = real_length_phi / (iterations_phi);
-            float actual_phi = flipped ? 0.0f : -(float)length_phi + start_phi;
+            float actual_phi = flipped ? 0.0f : -length_phi + start_phi;
             float actual_theta = 0.0f;
             // Each band is split into 26 θ segments of 2π/26, about 0.2417 rad each.
-            float interval_theta = (float)length_theta / 26.0f;
+            float interval_theta = length_theta / 26.0f;
             int triangle_per_theta = 26;
 
             Transaction tr = new Transaction(m_doc, "Sphere");
@@ -285,20 +285,20 @@ namespace PRIVELOR
             List<XYZ> triangle = new List<XYZ>(3);
             for (int i = 0; i < iterations_phi; i++)
             {
-                float cur_sin_phi = (float)System.Math.Sin((double)actual_phi) * scale;
-                float next_sin_phi = (float)System.Math.Sin((double)(actual_phi + interval_phi)) * scale;
+                float cur_sin_phi = (float)System.Math.Sin(actual_phi) * scale;
+                float next_sin_phi = (float)System.Math.Sin(actual_phi + interval_phi) * scale;
                 // This equals radius·cos(φ), the radius of the latitude ring. For example, at φ =
                 // 0 it is the full radius, and at φ = ±π/2 it is 0.
-                float cur_radius_phi = radius - ((1 - (float)System.Math.Cos((double)actual_phi)) * radius);
-                float next_radius_phi = radius - ((1 - (float)System.Math.Cos((double)(actual_phi + interval_phi))) * radius);
+                float cur_radius_phi = radius - ((1 - (float)System.Math.Cos(actual_phi)) * radius);
+                float next_radius_phi = radius - ((1 - (float)System.Math.Cos(actual_phi + interval_phi)) * radius);
 
                 XYZ bottomQuad1 = new XYZ(cur_sin_phi,
-                       (float)(System.Math.Cos((double)actual_theta)) * cur_radius_phi,
-                       (float)(System.Math.Sin((double)actual_theta)) * cur_radius_phi)
+                       (float)(System.Math.Cos(actual_theta)) * cur_radius_phi,
+                       (float)(System.Math.Sin(actual_theta)) * cur_radius_phi)
                                + center;
                 XYZ upperQuad1 = new XYZ(next_sin_phi,
-                        (float)(System.Math.Cos((double)actual_theta)) * next_radius_phi,
-                        (float)(System.Math.Sin((double)actual_theta)) * next_radius_phi)
+                        (float)(System.Math.Cos(actual_theta)) * next_radius_phi,
+                        (float)(System.Math.Sin(actual_theta)) * next_radius_phi)
                                 + center;
 
                 // The triangle list keeps the previous column's upper and lower points between
@@ -312,12 +312,12 @@ namespace PRIVELOR
                 for (int j = 1; j < triangle_per_theta; j++)
                 {
                     XYZ bottomQuad2 = new XYZ(cur_sin_phi,
-                           (float)(System.Math.Cos((double)actual_theta)) * cur_radius_phi,
-                           (float)(System.Math.Sin((double)actual_theta)) * cur_radius_phi)
+                           (float)(System.Math.Cos(actual_theta)) * cur_radius_phi,
+                           (float)(System.Math.Sin(actual_theta)) * cur_radius_phi)
                                    + center;
                     XYZ upperQuad2 = new XYZ(next_sin_phi,
-                            (float)(System.Math.Cos((double)actual_theta)) * next_radius_phi,
-                            (float)(System.Math.Sin((double)actual_theta)) * next_radius_phi)
+                            (float)(System.Math.Cos(actual_theta)) * next_radius_phi,
+                            (float)(System.Math.Sin(actual_theta)) * next_radius_phi)
                                     + center;
                     triangle.Add(bottomQuad2);
                     builder.AddFace(new TessellatedFace(triangle, ElementId.InvalidElementId));
@@ -483,7 +483,7 @@ namespace PRIVELOR
                 }
                 else if (lowerBound > 0.1)
                 {
-                    mid = i + i_norm * (double)lowerBound;
+                    mid = i + i_norm * lowerBound;
 
                     if (mid != i && mid != j)
                     {
@@ -611,7 +611,7 @@ namespace PRIVELOR
             float cos = (float)(start_n.DotProduct(end_n));
             // Acos returns an angle from 0 to π, so the swept angle is the smaller arc between the
             // start and end radii.
-            float angle = (float)(Math.Acos((double)cos));
+            float angle = (float)(Math.Acos(cos));
 
             double segmentAngle = angle;
             List<XYZ> newPoints = new List<XYZ>();

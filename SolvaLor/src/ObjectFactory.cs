@@ -285,7 +285,7 @@ namespace PRIVELOR
 
             Autodesk.Revit.DB.XYZ l_center = center;
 
-            float radius = (float)convertedR * 1.0f;
+            float radius = convertedR * 1.0f;
 
             int is_flipped = 0;//this map whether the mesh is flipped orientation (normal up on the inside)
 
@@ -298,7 +298,7 @@ namespace PRIVELOR
             // With is_flipped 0 the step is 2·(π/2)/14 = π/14, and angle starts at −π/2, the pole
             // on the negative X side.
             float _angleStep = (is_flipped != 0 ? 1 : 2) * (pi2 - _angleStart) / _u;
-            float angle = is_flipped != 0 ? 0.0f : -(float)pi2 + _angleStart;
+            float angle = is_flipped != 0 ? 0.0f : -pi2 + _angleStart;
             float angle2 = 0.0f;
             // Each ring is split into 26 segments of 2π/26 around the X axis.
             float angle3 = pit / 26f;
@@ -660,7 +660,7 @@ namespace PRIVELOR
             {
                 List<XYZ> path2 = new List<XYZ>();
                 path2.Add(path[0]);
-                int pathSize = (int)path.Count();
+                int pathSize = path.Count();
                 for (int i = 1; i < pathSize; ++i)
                 {
                     Autodesk.Revit.DB.XYZ dir_3_normalized = (path[i - 1] - center).Normalize();
@@ -754,7 +754,7 @@ namespace PRIVELOR
         
         private GeometryObject createExtrusionCircle(List<XYZ> midPoints, XYZ leftAxis, XYZ start_normal, XYZ end_normal, float r)
         {
-            int n = (int)midPoints.Count();
+            int n = midPoints.Count();
             // Each ring has 21 points, matching the cylinder profile.
             int c = 21;
 
@@ -845,7 +845,7 @@ namespace PRIVELOR
             builder.Build();
 
             TessellatedShapeBuilderResult result = builder.GetBuildResult();
-            return (GeometryObject)result.GetGeometricalObjects().ElementAt<GeometryObject>(0);
+            return result.GetGeometricalObjects().ElementAt<GeometryObject>(0);
         }
         private void createCircle_2d(int pointsCount, out double[] x, out double[] y)
         {
@@ -855,11 +855,11 @@ namespace PRIVELOR
             // The angles are computed in float. The step is 2π/n, and the last point sits at
             // 2π(n−1)/n, so the first point is not repeated.
             float step = (float)(2.0 * Math.PI) / pointsCount;
-            float angle = (float)(0.0);
+            float angle = 0.0f;
             for (int p = 0; p < pointsCount; p++)
             {
-                x[p] = (float)Math.Cos((float)angle);
-                y[p] = (float)Math.Sin((float)angle);
+                x[p] = (float)Math.Cos(angle);
+                y[p] = (float)Math.Sin(angle);
                 angle += step;
             }
         }
