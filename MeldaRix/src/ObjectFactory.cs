@@ -254,11 +254,10 @@ namespace PRIVELOR
 
         public void create3DSphere(double[] centerXYZ, double radiusM)
         {
-            var center_mm = S_Math.MToFootPoint(new XYZ(centerXYZ[0], centerXYZ[1], centerXYZ[2]));
+            XYZ center = S_Math.MToFootPoint(new XYZ(centerXYZ[0], centerXYZ[1], centerXYZ[2]));
             float r = (float)S_Math.MToFoot(radiusM);
             float radius = r;
 
-            XYZ center = center_mm;
             float scale = r * 1.0f;
             bool flipped = false;
             // With flipped false, there are 14 φ steps of π/14 each, starting at φ = -π/2. That

@@ -283,8 +283,6 @@ namespace PRIVELOR
 
             float convertedR = (float)S_Math.MToFoot(radiusM);
 
-            Autodesk.Revit.DB.XYZ l_center = center;
-
             float radius = convertedR * 1.0f;
 
             int is_flipped = 0;//this map whether the mesh is flipped orientation (normal up on the inside)
@@ -322,12 +320,12 @@ namespace PRIVELOR
                 Autodesk.Revit.DB.XYZ p1 = new XYZ(
                         a,
                         (float)Math.Cos(angle2) * a0,
-                        (float)Math.Sin(angle2) * a0) + l_center;
+                        (float)Math.Sin(angle2) * a0) + center;
 
                 Autodesk.Revit.DB.XYZ p4 = new XYZ(
                     b0,
                     (float)Math.Cos(angle2) * b,
-                    (float)Math.Sin(angle2) * b) + l_center;
+                    (float)Math.Sin(angle2) * b) + center;
 
                 // The list holds the current strip edge p4,p1. Each pass adds p2 and p3 to form
                 // two triangles, then slides the edge forward to p3,p2.
@@ -339,8 +337,8 @@ namespace PRIVELOR
 
                 for (int m = 1; m < 26; m++)
                 {
-                    Autodesk.Revit.DB.XYZ p2 = new XYZ(a, (float)Math.Cos(angle2) * a0, (float)Math.Sin(angle2) * a0) + l_center;
-                    Autodesk.Revit.DB.XYZ p3 = new XYZ(b0, (float)Math.Cos(angle2) * b, (float)Math.Sin(angle2) * b) + l_center;
+                    Autodesk.Revit.DB.XYZ p2 = new XYZ(a, (float)Math.Cos(angle2) * a0, (float)Math.Sin(angle2) * a0) + center;
+                    Autodesk.Revit.DB.XYZ p3 = new XYZ(b0, (float)Math.Cos(angle2) * b, (float)Math.Sin(angle2) * b) + center;
 
                     xyzList.Add(p2);
                     builder.AddFace(new TessellatedFace(xyzList, ElementId.InvalidElementId));
