@@ -546,35 +546,32 @@ namespace PRIVELOR
             XYZ up = Autodesk.Revit.DB.XYZ.Zero;
             S_Math.CreateOrthoBasis(start_normal, out left, out up);
 
-            using (var enumerator = xyzList.GetEnumerator())
+            int verticesCount_new = xyzList.Count() - 1;
+            List<XYZ> vertices_new = new List<XYZ>();
+            XYZ prev_normal = start_normal;
+            vertices_new.Add(xyzList[0]);
+            for (int i = 0; i < verticesCount_new; i++)
             {
-                int verticesCount_new = xyzList.Count() - 1;
-                List<XYZ> vertices_new = new List<XYZ>();
-                XYZ prev_normal = start_normal;
-                vertices_new.Add(xyzList[0]);
-                for (int i = 0; i < verticesCount_new; i++)
+                int next = i + 1;
+                XYZ current_normal = Autodesk.Revit.DB.XYZ.Zero;
+                if(next == verticesCount_new)
                 {
-                    int next = i + 1;
-                    XYZ current_normal = Autodesk.Revit.DB.XYZ.Zero;
-                    if(next == verticesCount_new)
-                    {
-                        current_normal = end_normal;
-                    }
-                    else
-                    {
-                        // An inner tangent is the central difference of the two neighbours, which
-                        // smooths the direction at each vertex.
-                        current_normal = (xyzList[next + 1] - xyzList[next - 1]).Normalize();
-                    }
-
-                    // Any midpoint is appended before xyzList[next], so vertices_new keeps the
-                    // order of the path.
-                    insertMidPoints(vertices_new, xyzList[i], xyzList[next], prev_normal, current_normal, convertedR);
-                    vertices_new.Add(xyzList[next]);
-                    prev_normal = current_normal;
+                    current_normal = end_normal;
                 }
-                xyzList = vertices_new;
+                else
+                {
+                    // An inner tangent is the central difference of the two neighbours, which
+                    // smooths the direction at each vertex.
+                    current_normal = (xyzList[next + 1] - xyzList[next - 1]).Normalize();
+                }
+
+                // Any midpoint is appended before xyzList[next], so vertices_new keeps the
+                // order of the path.
+                insertMidPoints(vertices_new, xyzList[i], xyzList[next], prev_normal, current_normal, convertedR);
+                vertices_new.Add(xyzList[next]);
+                prev_normal = current_normal;
             }
+            xyzList = vertices_new;
 
             GeometryObject extrusionCircle = createExtrusionCircle(xyzList, left, start_normal, end_normal, convertedR);
 
