@@ -297,9 +297,9 @@ namespace PRIVELOR
             // on the negative X side.
             float _angleStep = (is_flipped != 0 ? 1 : 2) * (pi2 - _angleStart) / _u;
             float angle = is_flipped != 0 ? 0.0f : -pi2 + _angleStart;
-            float angle2 = 0.0f;
+            float ringAngle = 0.0f;
             // Each ring is split into 26 segments of 2π/26 around the X axis.
-            float angle3 = pit / 26f;
+            float ringAngleStep = pit / 26f;
 
             Transaction t = new Transaction(m_doc, "Sphere");
             t.Start();
@@ -310,22 +310,22 @@ namespace PRIVELOR
 
             for (int i = 0; i < _u; i += 1)
             {
-                // a = sin(angle)·r is the offset along X. a0 = r − (1 − cos)·r = cos(angle)·r is
-                // the ring radius. At angle 0 this gives a = 0 and a0 = r.
-                float a = (float)Math.Sin(angle) * radius;
-                float b0 = (float)Math.Sin(angle + _angleStep) * radius;
-                float a0 = radius - (1 - (float)Math.Cos(angle)) * radius;
-                float b = radius - (1 - (float)Math.Cos(angle + _angleStep)) * radius;
+                // x0 = sin(angle)·r is the offset along X. r0 = r − (1 − cos)·r = cos(angle)·r is
+                // the ring radius. At angle 0 this gives x0 = 0 and r0 = r.
+                float x0 = (float)Math.Sin(angle) * radius;
+                float x1 = (float)Math.Sin(angle + _angleStep) * radius;
+                float r0 = radius - (1 - (float)Math.Cos(angle)) * radius;
+                float r1 = radius - (1 - (float)Math.Cos(angle + _angleStep)) * radius;
 
                 Autodesk.Revit.DB.XYZ p1 = new XYZ(
-                        a,
-                        (float)Math.Cos(angle2) * a0,
-                        (float)Math.Sin(angle2) * a0) + center;
+                        x0,
+                        (float)Math.Cos(ringAngle) * r0,
+                        (float)Math.Sin(ringAngle) * r0) + center;
 
                 Autodesk.Revit.DB.XYZ p4 = new XYZ(
-                    b0,
-                    (float)Math.Cos(angle2) * b,
-                    (float)Math.Sin(angle2) * b) + center;
+                    x1,
+                    (float)Math.Cos(ringAngle) * r1,
+                    (float)Math.Sin(ringAngle) * r1) + center;
 
                 // The list holds the current strip edge p4,p1. Each pass adds p2 and p3 to form
                 // two triangles, then slides the edge forward to p3,p2.
@@ -333,12 +333,12 @@ namespace PRIVELOR
                 xyzList.Add(p4);
                 xyzList.Add(p1);
 
-                angle2 += angle3;
+                ringAngle += ringAngleStep;
 
                 for (int m = 1; m < 26; m++)
                 {
-                    Autodesk.Revit.DB.XYZ p2 = new XYZ(a, (float)Math.Cos(angle2) * a0, (float)Math.Sin(angle2) * a0) + center;
-                    Autodesk.Revit.DB.XYZ p3 = new XYZ(b0, (float)Math.Cos(angle2) * b, (float)Math.Sin(angle2) * b) + center;
+                    Autodesk.Revit.DB.XYZ p2 = new XYZ(x0, (float)Math.Cos(ringAngle) * r0, (float)Math.Sin(ringAngle) * r0) + center;
+                    Autodesk.Revit.DB.XYZ p3 = new XYZ(x1, (float)Math.Cos(ringAngle) * r1, (float)Math.Sin(ringAngle) * r1) + center;
 
                     xyzList.Add(p2);
                     builder.AddFace(new TessellatedFace(xyzList, ElementId.InvalidElementId));
@@ -348,7 +348,7 @@ namespace PRIVELOR
                     xyzList.RemoveRange(0, 2);
                     xyzList.Add(p2);
 
-                    angle2 += angle3;
+                    ringAngle += ringAngleStep;
                 }
 
                 // The last two triangles close the ring back to the starting points p1 and p4.
@@ -359,7 +359,7 @@ namespace PRIVELOR
                 builder.AddFace(new TessellatedFace(xyzList, ElementId.InvalidElementId));
 
                 angle += _angleStep;
-                angle2 = 0.0f;
+                ringAngle = 0.0f;
             }
 
             builder.CloseConnectedFaceSet();
