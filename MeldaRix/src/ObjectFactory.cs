@@ -460,7 +460,7 @@ namespace PRIVELOR
 
         /// <summary>
         /// Adds one extra point between i and j where the tube bends. It is placed along i's
-        /// tangent, at the parameter lowerBound returned by the closest-approach computation
+        /// tangent, at the parameter s returned by the closest-approach computation
         /// between the two tangent lines.
         /// </summary>
         private bool insertMidPoints(List<XYZ> newVertices, XYZ i, XYZ j, XYZ i_norm, XYZ j_norm, double radius)
@@ -472,17 +472,17 @@ namespace PRIVELOR
             // 90° (dot 0). Nearly straight segments and sharp turns get none.
             if (d < 0.98 && d > 0)
             {
-                double upperBound = 0;
-                double lowerBound = 0;
+                double t = 0;
+                double s = 0;
 
-                if (S_Math.LineLineMinimalDistance(i, i_norm, j, -j_norm, ref lowerBound, ref upperBound).Equals(null)
-                        || lowerBound.Equals(null))
+                if (S_Math.LineLineMinimalDistance(i, i_norm, j, -j_norm, ref s, ref t).Equals(null)
+                        || s.Equals(null))
                 {
                     return true;
                 }
-                else if (lowerBound > 0.1)
+                else if (s > 0.1)
                 {
-                    mid = i + i_norm * lowerBound;
+                    mid = i + i_norm * s;
 
                     if (mid != i && mid != j)
                     {

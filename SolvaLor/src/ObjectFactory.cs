@@ -497,15 +497,15 @@ namespace PRIVELOR
 
             if (dot < 0.98 && dot > 0.00)
             {
-                double lineLineDist_0 = 0;
-                double lineLineDist_1 = 0;
-                double lineLine = S_Math.LineLineMinimalDistance(i, i_norm, j, -j_norm, ref lineLineDist_0, ref lineLineDist_1);
-                if (!lineLine.Equals(null) && !lineLineDist_0.Equals(null) && lineLineDist_0 > 0.1)
+                double s = 0;
+                double t = 0;
+                double lineLine = S_Math.LineLineMinimalDistance(i, i_norm, j, -j_norm, ref s, ref t);
+                if (!lineLine.Equals(null) && !s.Equals(null) && s > 0.1)
                 {
                     // mid is the point on the tangent line through i that lies closest to the
                     // reversed tangent line through j.
-                    mid = i + i_norm * lineLineDist_0;
-                    XYZ o = j + j_norm * lineLineDist_1;
+                    mid = i + i_norm * s;
+                    XYZ o = j + j_norm * t;
                     XYZ n = (j - i).Normalize();
 
                     // A midpoint that falls on either endpoint is not added, so the path never
