@@ -162,11 +162,11 @@ namespace PRIVELOR
             {
                 Line newLine = Line.CreateBound(points[i - 1], points[i]);
                 
-                // This is a dot product despite the variable name. A value of 1 or -1, within
+                // A value of 1 or -1, within
                 // rounding, means the new segment runs along the same line, forward or back, so the
                 // current sketch plane still contains it.
-                double cross = line.Direction.DotProduct(newLine.Direction); 
-                if (Math.Abs(cross) < 1 - 1e-9)
+                double dotProduct = line.Direction.DotProduct(newLine.Direction); 
+                if (Math.Abs(dotProduct) < 1 - 1e-9)
                 {
                     // The cross product of two consecutive directions is normal to the plane
                     // holding both segments. The new sketch plane goes through their shared point,
