@@ -626,12 +626,12 @@ namespace PRIVELOR
                 points.Add(newPoints[0]);
                 for (int i = 1, j = newPoints.Count(); i < j; i++)
                 {
-                    XYZ alnt = (newPoints[i - 1] - center).Normalize();
-                    XYZ prc = (newPoints[i] - center).Normalize();
+                    XYZ prev_n = (newPoints[i - 1] - center).Normalize();
+                    XYZ cur_n = (newPoints[i] - center).Normalize();
 
                     // The normalized sum of two unit radii bisects the angle between them. Scaling
                     // it by real_radius puts the new point on the circle.
-                    XYZ halfLine = center + (real_radius * (alnt + prc).Normalize());
+                    XYZ halfLine = center + (real_radius * (prev_n + cur_n).Normalize());
 
                     points.Add(halfLine);
                     points.Add(newPoints[i]);

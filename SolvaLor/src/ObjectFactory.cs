@@ -670,16 +670,16 @@ namespace PRIVELOR
             }
 
             // The last segment of the subdivided path gives the tangent at the end of the bend.
-            Autodesk.Revit.DB.XYZ up = (path.ElementAt(path.Count()-1) - path.ElementAt(path.Count() - 2)).Normalize();
+            Autodesk.Revit.DB.XYZ tangent = (path.ElementAt(path.Count()-1) - path.ElementAt(path.Count() - 2)).Normalize();
 
 
             Transaction t = new Transaction(m_doc, "3D Bend");
             t.Start();
 
             // startNormal is a direction, so it is used without unit conversion.
-            Autodesk.Revit.DB.XYZ left = up.CrossProduct(normal).Normalize();
+            Autodesk.Revit.DB.XYZ left = tangent.CrossProduct(normal).Normalize();
 
-            GeometryObject extrusionCircle = createExtrusionCircle(path, left, normal, up, convertedR);
+            GeometryObject extrusionCircle = createExtrusionCircle(path, left, normal, tangent, convertedR);
 
             ElementId categoryId = new ElementId(BuiltInCategory.OST_GenericModel);
             DirectShape ds = DirectShape.CreateElement(m_doc, categoryId);
