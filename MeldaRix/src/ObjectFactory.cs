@@ -676,7 +676,7 @@ namespace PRIVELOR
             Transaction tr = new Transaction(m_doc, "ExtrusionBody");
             tr.Start();
 
-            List<Curve> loopList2 = new List<Curve>((int)nrPolygonPoints);
+            List<Curve> curves = new List<Curve>((int)nrPolygonPoints);
             int inner_len = (int)nrPolygonPoints * 2;
             List<XYZ> bottomPolygon = new List<XYZ>((int)nrPolygonPoints);
             List<XYZ> topPolygon = new List<XYZ>((int)nrPolygonPoints);
@@ -690,16 +690,16 @@ namespace PRIVELOR
                 topPolygon.Add(p + direction * len);
             }
             for (int i = 0; i < bottomPolygon.Count-1; i++)
-                loopList2.Add(Line.CreateBound(bottomPolygon[i], bottomPolygon[i + 1]));
+                curves.Add(Line.CreateBound(bottomPolygon[i], bottomPolygon[i + 1]));
 
             // This closes the loop back to the first point.
-            loopList2.Add(Line.CreateBound(bottomPolygon[bottomPolygon.Count - 1], bottomPolygon[0]));
+            curves.Add(Line.CreateBound(bottomPolygon[bottomPolygon.Count - 1], bottomPolygon[0]));
 
-            CurveLoop curveLoop2 = CurveLoop.Create(loopList2);
-            List<CurveLoop> loopList3 = new List<CurveLoop>();
-            loopList3.Add(curveLoop2);
+            CurveLoop curveLoop = CurveLoop.Create(curves);
+            List<CurveLoop> curveLoops = new List<CurveLoop>();
+            curveLoops.Add(curveLoop);
             MeshFromGeometryOperationResult result =
-                TessellatedShapeBuilder.CreateMeshByExtrusion(loopList3, direction, len, ElementId.InvalidElementId);
+                TessellatedShapeBuilder.CreateMeshByExtrusion(curveLoops, direction, len, ElementId.InvalidElementId);
 
             ElementId cat_id = new ElementId(BuiltInCategory.OST_GenericModel);
             DirectShape ds = DirectShape.CreateElement(m_doc, cat_id, "dummy_appGUID", "dummyappDataGUID");
