@@ -648,8 +648,8 @@ namespace PRIVELOR
             Transaction tr = new Transaction(m_doc, "3D Bend");
             tr.Start();
 
-            XYZ leftPoint = tg.CrossProduct(start_normal).Normalize();
-            GeometryObject bend = createExtrusionCircle(newPoints, leftPoint, start_normal, tg, r);
+            XYZ leftAxis = tg.CrossProduct(start_normal).Normalize();
+            GeometryObject bend = createExtrusionCircle(newPoints, leftAxis, start_normal, tg, r);
 
             ElementId cat_id = new ElementId(BuiltInCategory.OST_GenericModel);
             DirectShape ds = DirectShape.CreateElement(m_doc, cat_id, "dummy_appGUID", "dummyappDataGUID");
@@ -736,7 +736,7 @@ namespace PRIVELOR
 
             XYZ up = start_normal.CrossProduct(leftAxis).Normalize();
 
-            var midPoint_prev = createCircle_3d(nrPolygonPoints, midPoints[0], leftAxis, up, r);
+            var ring_prev = createCircle_3d(nrPolygonPoints, midPoints[0], leftAxis, up, r);
 
             for(int i = 1; i < midpoints_count; i++)
             {
@@ -749,24 +749,24 @@ namespace PRIVELOR
 
                 up = nz.CrossProduct(leftAxis).Normalize();
 
-                var midPoint_next = createCircle_3d(nrPolygonPoints, midPoints[i], leftAxis, up, r);
+                var ring_next = createCircle_3d(nrPolygonPoints, midPoints[i], leftAxis, up, r);
                 for (int j = 0; j < nrPolygonPoints; j++)
                 {
                     int k = j + 1;
                     // The last side wraps back to vertex 0, so each ring is closed.
                     if (j == nrPolygonPoints - 1)
                         k = 0;
-                    triangle.Add(midPoint_prev[k]);
-                    triangle.Add(midPoint_prev[j]);
-                    triangle.Add(midPoint_next[j]);
+                    triangle.Add(ring_prev[k]);
+                    triangle.Add(ring_prev[j]);
+                    triangle.Add(ring_next[j]);
                     builder.AddFace(new TessellatedFace(triangle, ElementId.InvalidElementId));
                     triangle.RemoveAt(1);
-                    triangle.Add(midPoint_next[k]);
+                    triangle.Add(ring_next[k]);
                     
                     builder.AddFace(new TessellatedFace(triangle, ElementId.InvalidElementId));
                     triangle.Clear();
                 }
-                midPoint_prev = midPoint_next;
+                ring_prev = ring_next;
             }
            
            builder.CloseConnectedFaceSet();
