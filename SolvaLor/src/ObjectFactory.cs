@@ -290,16 +290,16 @@ namespace PRIVELOR
             // flipped is 0, so _u = 14 latitude steps and lineCount = 15 rings.
             int _u = (flipped != 0 ? 1 : 2) * 7;
             int lineCount = _u + 1;
-            float pi2 = (float)(Math.PI / 2.0);
-            float pit = (float)(Math.PI * 2.0);
+            float halfPi = (float)(Math.PI / 2.0);
+            float twoPi = (float)(Math.PI * 2.0);
             float _angleStart = 0.0f;
             // With is_flipped 0 the step is 2·(π/2)/14 = π/14, and angle starts at −π/2, the pole
             // on the negative X side.
-            float _angleStep = (is_flipped != 0 ? 1 : 2) * (pi2 - _angleStart) / _u;
-            float angle = is_flipped != 0 ? 0.0f : -pi2 + _angleStart;
+            float _angleStep = (is_flipped != 0 ? 1 : 2) * (halfPi - _angleStart) / _u;
+            float angle = is_flipped != 0 ? 0.0f : -halfPi + _angleStart;
             float ringAngle = 0.0f;
             // Each ring is split into 26 segments of 2π/26 around the X axis.
-            float ringAngleStep = pit / 26f;
+            float ringAngleStep = twoPi / 26f;
 
             Transaction t = new Transaction(m_doc, "Sphere");
             t.Start();
