@@ -136,11 +136,11 @@ namespace CyreNix
             {
                 // The indexer throws when the name is absent, so the catch creates the collection
                 // on first use. Later calls reuse it.
-                clientGraphics = m_ComponentDef.ClientGraphicsCollection["Talverio Client Graphics Collection"];
+                clientGraphics = m_ComponentDef.ClientGraphicsCollection[Constants.TALVERIO_CLIENTGRAPHICS_COLLECTION_NAME];
             }
             catch
             {
-                clientGraphics = m_ComponentDef.ClientGraphicsCollection.Add("Talverio Client Graphics Collection");
+                clientGraphics = m_ComponentDef.ClientGraphicsCollection.Add(Constants.TALVERIO_CLIENTGRAPHICS_COLLECTION_NAME);
             }
 
             if (clientGraphics == null)
@@ -159,11 +159,11 @@ namespace CyreNix
 
             try
             {
-                graphicsDataSets = m_partDoc.GraphicsDataSetsCollection["Talverio Graphics Data Set Collection"];
+                graphicsDataSets = m_partDoc.GraphicsDataSetsCollection[Constants.TALVERIO_GRAPHICSDATASET_COLLECTION_NAME];
             }
             catch
             {
-                graphicsDataSets = m_partDoc.GraphicsDataSetsCollection.Add("Talverio Graphics Data Set Collection");
+                graphicsDataSets = m_partDoc.GraphicsDataSetsCollection.Add(Constants.TALVERIO_GRAPHICSDATASET_COLLECTION_NAME);
             }
 
             uint nrOfMaxPointsPerNode = 10000;
@@ -223,11 +223,11 @@ namespace CyreNix
 
             try
             {
-                clientGraphics = m_ComponentDef.ClientGraphicsCollection["Talverio Client Graphics Collection"];
+                clientGraphics = m_ComponentDef.ClientGraphicsCollection[Constants.TALVERIO_CLIENTGRAPHICS_COLLECTION_NAME];
             }
             catch
             {
-                clientGraphics = m_ComponentDef.ClientGraphicsCollection.Add("Talverio Client Graphics Collection");
+                clientGraphics = m_ComponentDef.ClientGraphicsCollection.Add(Constants.TALVERIO_CLIENTGRAPHICS_COLLECTION_NAME);
             }
 
             if (clientGraphics == null)
@@ -269,11 +269,11 @@ namespace CyreNix
 
             try
             {
-                graphicsDataSets = m_partDoc.GraphicsDataSetsCollection["Talverio Graphics Data Set Collection"];
+                graphicsDataSets = m_partDoc.GraphicsDataSetsCollection[Constants.TALVERIO_GRAPHICSDATASET_COLLECTION_NAME];
             }
             catch
             {
-                graphicsDataSets = m_partDoc.GraphicsDataSetsCollection.Add("Talverio Graphics Data Set Collection");
+                graphicsDataSets = m_partDoc.GraphicsDataSetsCollection.Add(Constants.TALVERIO_GRAPHICSDATASET_COLLECTION_NAME);
             }
 
             GraphicsCoordinateSet coordinateSet = graphicsDataSets.CreateCoordinateSet(graphicsDataSets.Count + 1);
@@ -319,11 +319,11 @@ namespace CyreNix
 
             try
             {
-                clientGraphics = m_ComponentDef.ClientGraphicsCollection["Talverio Client Graphics Collection"];
+                clientGraphics = m_ComponentDef.ClientGraphicsCollection[Constants.TALVERIO_CLIENTGRAPHICS_COLLECTION_NAME];
             }
             catch
             {
-                clientGraphics = m_ComponentDef.ClientGraphicsCollection.Add("Talverio Client Graphics Collection");
+                clientGraphics = m_ComponentDef.ClientGraphicsCollection.Add(Constants.TALVERIO_CLIENTGRAPHICS_COLLECTION_NAME);
             }
 
             if(clientGraphics == null)
@@ -364,11 +364,11 @@ namespace CyreNix
 
             try
             {
-                clientGraphics = m_ComponentDef.ClientGraphicsCollection["Talverio Client Graphics Collection"];
+                clientGraphics = m_ComponentDef.ClientGraphicsCollection[Constants.TALVERIO_CLIENTGRAPHICS_COLLECTION_NAME];
             }
             catch
             {
-                clientGraphics = m_ComponentDef.ClientGraphicsCollection.Add("Talverio Client Graphics Collection");
+                clientGraphics = m_ComponentDef.ClientGraphicsCollection.Add(Constants.TALVERIO_CLIENTGRAPHICS_COLLECTION_NAME);
             }
 
             if (clientGraphics == null)
@@ -386,11 +386,11 @@ namespace CyreNix
 
             try
             {
-                graphicsDataSets = m_partDoc.GraphicsDataSetsCollection["Talverio Graphics Data Set Collection"];
+                graphicsDataSets = m_partDoc.GraphicsDataSetsCollection[Constants.TALVERIO_GRAPHICSDATASET_COLLECTION_NAME];
             }
             catch
             {
-                graphicsDataSets = m_partDoc.GraphicsDataSetsCollection.Add("Talverio Graphics Data Set Collection");
+                graphicsDataSets = m_partDoc.GraphicsDataSetsCollection.Add(Constants.TALVERIO_GRAPHICSDATASET_COLLECTION_NAME);
             }
 
             // Vertices 1 to 4 trace the bottom face origin, +x, +x+y, +y. Vertices 5 to 8 are the
@@ -463,11 +463,11 @@ namespace CyreNix
 
             try
             {
-                clientGraphics = m_ComponentDef.ClientGraphicsCollection["Talverio Client Graphics Collection"];
+                clientGraphics = m_ComponentDef.ClientGraphicsCollection[Constants.TALVERIO_CLIENTGRAPHICS_COLLECTION_NAME];
             }
             catch
             {
-                clientGraphics = m_ComponentDef.ClientGraphicsCollection.Add("Talverio Client Graphics Collection");
+                clientGraphics = m_ComponentDef.ClientGraphicsCollection.Add(Constants.TALVERIO_CLIENTGRAPHICS_COLLECTION_NAME);
             }
 
             if (clientGraphics == null)
