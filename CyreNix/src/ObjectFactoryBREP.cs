@@ -590,8 +590,8 @@ namespace CyreNix
             // cannot move them.
             if (config_lockSketchElements)
             {
-                path3DSketch.GeometricConstraints3D.AddGround((Inventor.SketchEntity3D)path3DLine.StartSketchPoint);   
-                path3DSketch.GeometricConstraints3D.AddGround((Inventor.SketchEntity3D)path3DLine.EndSketchPoint);   
+                path3DSketch.GeometricConstraints3D.AddGround(path3DLine.StartSketchPoint);   
+                path3DSketch.GeometricConstraints3D.AddGround(path3DLine.EndSketchPoint);   
             }
 
             // create path plane
@@ -607,7 +607,7 @@ namespace CyreNix
             Inventor.SketchCircle sketchCircle = pathPlaneSketch.SketchCircles.AddByCenterRadius(pathPlaneSketch.ModelToSketchSpace(start), radius);
             if (config_lockSketchElements)
             {
-                pathPlaneSketch.GeometricConstraints.AddGround((Inventor.SketchEntity)sketchCircle.CenterSketchPoint);  
+                pathPlaneSketch.GeometricConstraints.AddGround(sketchCircle.CenterSketchPoint);  
             }
             Inventor.Profile pathPlaneCircleProfile = pathPlaneSketch.Profiles.AddForSolid();
 
@@ -651,15 +651,15 @@ namespace CyreNix
             // create path line!
             Inventor.Sketch3D path3DSketch = oCompDef.Sketches3D.Add();
             // A polyline of n points has n - 1 segments. The first one is created before the loop.
-            uint outerVerticesSize = (uint)(nrVertices - 1);
+            uint outerVerticesSize = nrVertices - 1;
             Inventor.SketchLine3D path3DLine = path3DSketch.SketchLines3D.AddByTwoPoints(points[0], points[1], false);
             // The first segment is kept because the profile plane must be normal to the path at
             // its very start.
             Inventor.SketchLine3D firstToLastPath3DLine = path3DLine; // required later
             if (config_lockSketchElements)
             {
-                path3DSketch.GeometricConstraints3D.AddGround((Inventor.SketchEntity3D)path3DLine.StartSketchPoint);
-                path3DSketch.GeometricConstraints3D.AddGround((Inventor.SketchEntity3D)path3DLine.EndSketchPoint);
+                path3DSketch.GeometricConstraints3D.AddGround(path3DLine.StartSketchPoint);
+                path3DSketch.GeometricConstraints3D.AddGround(path3DLine.EndSketchPoint);
             }
             // Each new segment starts at the previous segment's end point, so the chain stays
             // connected. With nrVertices = 4 the segments are 0-1, 1-2 and 2-3, and the loop runs
@@ -671,7 +671,7 @@ namespace CyreNix
                 {
                     // Only the end point of each segment needs grounding, because its start is the
                     // already grounded end of the previous segment.
-                    path3DSketch.GeometricConstraints3D.AddGround((Inventor.SketchEntity3D)path3DLine.EndSketchPoint);
+                    path3DSketch.GeometricConstraints3D.AddGround(path3DLine.EndSketchPoint);
                 }
             }
 
@@ -688,7 +688,7 @@ namespace CyreNix
             Inventor.SketchCircle sketchCircle = pathPlaneSketch.SketchCircles.AddByCenterRadius(pathPlaneSketch.ModelToSketchSpace(points[0]), radius);
             if (config_lockSketchElements)
             {
-                pathPlaneSketch.GeometricConstraints.AddGround((Inventor.SketchEntity)sketchCircle.CenterSketchPoint);
+                pathPlaneSketch.GeometricConstraints.AddGround(sketchCircle.CenterSketchPoint);
             }
             Inventor.Profile pathPlaneCircleProfile = pathPlaneSketch.Profiles.AddForSolid();
 
@@ -740,7 +740,7 @@ namespace CyreNix
             Inventor.SketchCircle pathPlaneCircle = pathPlaneSketch.SketchCircles.AddByCenterRadius(pathPlaneSketch.ModelToSketchSpace(_startPoint), radius);
             if (config_lockSketchElements)
             {
-                pathPlaneSketch.GeometricConstraints.AddGround((Inventor.SketchEntity)pathPlaneCircle.CenterSketchPoint);
+                pathPlaneSketch.GeometricConstraints.AddGround(pathPlaneCircle.CenterSketchPoint);
             }
             Inventor.Profile pathPlaneCircleProfile = pathPlaneSketch.Profiles.AddForSolid();
 
@@ -782,8 +782,8 @@ namespace CyreNix
             var line = sketch.SketchLines.AddByTwoPoints(sketchPt0, sketchPt1);
             if (config_lockSketchElements)
             {
-                sketch.GeometricConstraints.AddGround((Inventor.SketchEntity)line.StartSketchPoint);
-                sketch.GeometricConstraints.AddGround((Inventor.SketchEntity)line.EndSketchPoint);
+                sketch.GeometricConstraints.AddGround(line.StartSketchPoint);
+                sketch.GeometricConstraints.AddGround(line.EndSketchPoint);
             }
             var lastLine = line; // required for closure
             // Each following point extends the chain from the previous end point. With
@@ -796,7 +796,7 @@ namespace CyreNix
                 line = sketch.SketchLines.AddByTwoPoints(line.EndSketchPoint, sketchPt2);
                 if (config_lockSketchElements)
                 {
-                    sketch.GeometricConstraints.AddGround((Inventor.SketchEntity)line.EndSketchPoint);
+                    sketch.GeometricConstraints.AddGround(line.EndSketchPoint);
                 }
             }
             // Joining the last end point back to the first line's start point closes the loop,
