@@ -427,17 +427,17 @@ namespace CyreNix
             {
                 // select object factory to use depending on command ID and configured export type
                 ObjectFactoryBaseClass objectFactory=m_sketchObjectFactory;
-                if (cmdID == 4 || cmdID == 5 || cmdID == 6 || cmdID == 7 || cmdID == 15)
+                if (cmdID == (int)PROTO_CMD_DATA_NAMES.NEW_LINE_4 || cmdID == (int)PROTO_CMD_DATA_NAMES.NEW_PLINE_5 || cmdID == (int)PROTO_CMD_DATA_NAMES.NEW_CIRCLE_6 || cmdID == (int)PROTO_CMD_DATA_NAMES.NEW_POINT_7 || cmdID == (int)PROTO_CMD_DATA_NAMES.NEW_ARC_15)
                 {
                     objectFactory = m_sketchObjectFactory;
                 }
-                if (cmdID == 9 || cmdID == 10 || cmdID == 11 || cmdID == 12 || cmdID == 14 || cmdID == 16 || cmdID == 17)
+                if (cmdID == (int)PROTO_CMD_DATA_NAMES.NEW_POLYGON_9 || cmdID == (int)PROTO_CMD_DATA_NAMES.NEW_SPHERE_10 || cmdID == (int)PROTO_CMD_DATA_NAMES.NEW_BOX_11 || cmdID == (int)PROTO_CMD_DATA_NAMES.NEW_CYLINDER_12 || cmdID == (int)PROTO_CMD_DATA_NAMES.NEW_FLEX_TUBE_14 || cmdID == (int)PROTO_CMD_DATA_NAMES.NEW_BEND_16 || cmdID == (int)PROTO_CMD_DATA_NAMES.NEW_EXTRUSION_17)
                 {
                     objectFactory = m_BREPObjectFactory;
                 }
                 // Point clouds (8) and meshes (13) pick their factory from the user's export type;
                 // every other geometry has a fixed target.
-                if (cmdID == 8)
+                if (cmdID == (int)PROTO_CMD_DATA_NAMES.NEW_POINTS_8)
                 {
                     if(this.Config_pointcloudExportType==ExportTypeEnum.SketchModel)
                     {
@@ -452,7 +452,7 @@ namespace CyreNix
                         objectFactory = m_TransientObjectFactory;
                     }
                 }
-                if (cmdID == 13)
+                if (cmdID == (int)PROTO_CMD_DATA_NAMES.NEW_QUAD_MESH_13)
                 {
                     if (this.Config_meshExportType == ExportTypeEnum.SketchModel)
                     {
@@ -477,7 +477,7 @@ namespace CyreNix
                 // get and decode messages based on command ID
                 switch (cmdID)
                 {
-                    case 4:
+                    case (int)PROTO_CMD_DATA_NAMES.NEW_LINE_4:
                         {
                             double[] start_pt = new double[3];
                             double[] end_pt = new double[3];
@@ -500,7 +500,7 @@ namespace CyreNix
                             m_sharedMemoryWrapper.clear_command_pipeline();
                         }
                         break;
-                    case 5:
+                    case (int)PROTO_CMD_DATA_NAMES.NEW_PLINE_5:
                         {
                             // The array is passed by ref so the decoder can return one of another
                             // length. The point count is taken from the length after the call.
@@ -524,7 +524,7 @@ namespace CyreNix
                             m_sharedMemoryWrapper.clear_command_pipeline();
                         }
                         break;
-                    case 6:
+                    case (int)PROTO_CMD_DATA_NAMES.NEW_CIRCLE_6:
                         {
                             double[] center_pt = new double[3];
                             double[] second_pt = new double[3];
@@ -546,7 +546,7 @@ namespace CyreNix
                             m_sharedMemoryWrapper.clear_command_pipeline();
                         }
                         break;
-                    case 7:
+                    case (int)PROTO_CMD_DATA_NAMES.NEW_POINT_7:
                         {
                             double[] pt = new double[3];
                             if (m_sharedMemoryWrapper.decode3DPoint(pt))
@@ -564,7 +564,7 @@ namespace CyreNix
                             m_sharedMemoryWrapper.clear_command_pipeline();
                         }
                         break;
-                    case 8:
+                    case (int)PROTO_CMD_DATA_NAMES.NEW_POINTS_8:
                         {
                             // The point count and sketch limit go to the factory separately; any
                             // thinning to the configured maximum happens there.
@@ -586,7 +586,7 @@ namespace CyreNix
                             m_sharedMemoryWrapper.clear_command_pipeline();
                         }
                         break;
-                    case 9:
+                    case (int)PROTO_CMD_DATA_NAMES.NEW_POLYGON_9:
                         {
                             double[] polygon = new double[1];
                             if (m_sharedMemoryWrapper.decode3DPolygon(ref polygon))
@@ -606,7 +606,7 @@ namespace CyreNix
                             m_sharedMemoryWrapper.clear_command_pipeline();
                         }
                         break;
-                    case 10:
+                    case (int)PROTO_CMD_DATA_NAMES.NEW_SPHERE_10:
                         {
                             double[] center_pt = new double[3];
                             double radius_val = 1.0;
@@ -628,7 +628,7 @@ namespace CyreNix
                             m_sharedMemoryWrapper.clear_command_pipeline();
                         }
                         break;
-                    case 11:
+                    case (int)PROTO_CMD_DATA_NAMES.NEW_BOX_11:
                         {
                             double[] center_pt = new double[3];
                             double[] x_axis_dir = { 1.0, 0.0, 0.0 };
@@ -654,7 +654,7 @@ namespace CyreNix
                             m_sharedMemoryWrapper.clear_command_pipeline();
                         }
                         break;
-                    case 12:
+                    case (int)PROTO_CMD_DATA_NAMES.NEW_CYLINDER_12:
                         {
                             double[] center_pt = new double[3];
                             double[] axis_dir = { 1.0, 0.0, 0.0 };
@@ -676,7 +676,7 @@ namespace CyreNix
                             m_sharedMemoryWrapper.clear_command_pipeline();
                         }
                         break;
-                    case 13:
+                    case (int)PROTO_CMD_DATA_NAMES.NEW_QUAD_MESH_13:
                         {
                             double[] points = new double[1];
                             UInt32[] faces = new UInt32[1];
@@ -701,7 +701,7 @@ namespace CyreNix
                             m_sharedMemoryWrapper.clear_command_pipeline();
                         }
                         break;
-                    case 14:
+                    case (int)PROTO_CMD_DATA_NAMES.NEW_FLEX_TUBE_14:
                         {
                             double[] points = new double[1];
                             double radius = 1.0;
@@ -724,7 +724,7 @@ namespace CyreNix
                             m_sharedMemoryWrapper.clear_command_pipeline();
                         }
                         break;
-                    case 15:
+                    case (int)PROTO_CMD_DATA_NAMES.NEW_ARC_15:
                         {
                             double[] center = new double[3];
                             double[] xAxis = { 1.0, 0.0, 0.0 };
@@ -745,7 +745,7 @@ namespace CyreNix
                             m_sharedMemoryWrapper.clear_command_pipeline();
                         }
                         break;
-                    case 16:
+                    case (int)PROTO_CMD_DATA_NAMES.NEW_BEND_16:
                         {
                             double[] center = new double[3];
                             double[] tAxis_start = { 1.0, 0.0, 0.0 };
@@ -770,7 +770,7 @@ namespace CyreNix
                             m_sharedMemoryWrapper.clear_command_pipeline();
                         }
                         break;
-                    case 17:
+                    case (int)PROTO_CMD_DATA_NAMES.NEW_EXTRUSION_17:
                         {
                             double[] profilePointArray = new double[1];
                             double[] startPosition = new double[3];
@@ -804,7 +804,7 @@ namespace CyreNix
                         break;
                     // Command 18 and unknown IDs are both discarded by clearing the pipe, so the
                     // channel is not blocked by them.
-                    case 18:// discard command and clear pipe
+                    case (int)PROTO_CMD_DATA_NAMES.CLEAR_POINTS_18:// discard command and clear pipe
                     default: // Unknown command ID
                         // clear pipe
                         m_sharedMemoryWrapper.clear_command_pipeline();
