@@ -47,7 +47,7 @@ namespace CyreNix
             get => m_maxSketchPointsForPointClouds;
             // Clamps to 1..10000. 0 becomes 1 and 50000 becomes 10000. A negative registry value
             // such as -5 is cast to 4294967291 before it arrives here, so it clamps to 10000.
-            set => m_maxSketchPointsForPointClouds = (uint)Math.Min(Math.Max(1, value), 10000);
+            set => m_maxSketchPointsForPointClouds = Math.Min(Math.Max(1, value), 10000);
         }
         public ExportTypeEnum Config_meshExportType { get; set; } = ExportTypeEnum.TemporaryModel;
         private uint m_maxFacesForMeshExport = 250;
@@ -56,7 +56,7 @@ namespace CyreNix
             get => m_maxFacesForMeshExport;
             // Clamps to 1..3000 in the same way as the point limit. 0 becomes 1 and 5000 becomes
             // 3000.
-            set => m_maxFacesForMeshExport = (uint)Math.Min(Math.Max(1, value), 3000);
+            set => m_maxFacesForMeshExport = Math.Min(Math.Max(1, value), 3000);
         }
         #endregion Plugin Parameters
 
