@@ -526,19 +526,19 @@ namespace CyreNix
                         break;
                     case (int)PROTO_CMD_DATA_NAMES.NEW_CIRCLE_6:
                         {
-                            double[] center_pt = new double[3];
+                            double[] first_pt = new double[3];
                             double[] second_pt = new double[3];
                             double[] third_pt = new double[3];
-                            if (m_sharedMemoryWrapper.decode3DCircle(center_pt, second_pt, third_pt))
+                            if (m_sharedMemoryWrapper.decode3DCircle(first_pt, second_pt, third_pt))
                             {
                                 if (objectFactory.prepare(ref m_inventorApp))
                                 {
                                     // correct up axis if requried
-                                    ObjectFactoryHelper.correctPoint3D(ref center_pt, this.Config_useYAsUpAxis);
+                                    ObjectFactoryHelper.correctPoint3D(ref first_pt, this.Config_useYAsUpAxis);
                                     ObjectFactoryHelper.correctPoint3D(ref second_pt, this.Config_useYAsUpAxis);
                                     ObjectFactoryHelper.correctPoint3D(ref third_pt, this.Config_useYAsUpAxis);
 
-                                    objectFactory.createCircle(center_pt, second_pt, third_pt);
+                                    objectFactory.createCircle(first_pt, second_pt, third_pt);
                                 }
                                 objectFactory.cleanUp();
                             }
@@ -630,23 +630,23 @@ namespace CyreNix
                         break;
                     case (int)PROTO_CMD_DATA_NAMES.NEW_BOX_11:
                         {
-                            double[] center_pt = new double[3];
+                            double[] origin_pt = new double[3];
                             double[] x_axis_dir = { 1.0, 0.0, 0.0 };
                             // These initial axis values are only defaults, used as the arrays the
                             // decoder fills.
                             double[] y_axis_dir = { 1.0, 0.0, 0.0 };
                             double[] z_axis_dir = { 1.0, 0.0, 0.0 };
-                            if (m_sharedMemoryWrapper.decode3DBox(center_pt, x_axis_dir, y_axis_dir, z_axis_dir))
+                            if (m_sharedMemoryWrapper.decode3DBox(origin_pt, x_axis_dir, y_axis_dir, z_axis_dir))
                             {
                                 if (objectFactory.prepare(ref m_inventorApp))
                                 {
                                     // correct up axis if requried
-                                    ObjectFactoryHelper.correctPoint3D(ref center_pt, this.Config_useYAsUpAxis);
+                                    ObjectFactoryHelper.correctPoint3D(ref origin_pt, this.Config_useYAsUpAxis);
                                     ObjectFactoryHelper.correctPoint3D(ref x_axis_dir, this.Config_useYAsUpAxis);
                                     ObjectFactoryHelper.correctPoint3D(ref y_axis_dir, this.Config_useYAsUpAxis);
                                     ObjectFactoryHelper.correctPoint3D(ref z_axis_dir, this.Config_useYAsUpAxis);
 
-                                    objectFactory.create3DBox(center_pt, x_axis_dir, y_axis_dir, z_axis_dir);
+                                    objectFactory.create3DBox(origin_pt, x_axis_dir, y_axis_dir, z_axis_dir);
                                 }
                                 objectFactory.cleanUp();
                             }
@@ -656,19 +656,19 @@ namespace CyreNix
                         break;
                     case (int)PROTO_CMD_DATA_NAMES.NEW_CYLINDER_12:
                         {
-                            double[] center_pt = new double[3];
-                            double[] axis_dir = { 1.0, 0.0, 0.0 };
+                            double[] start_pt = new double[3];
+                            double[] end_pt = { 1.0, 0.0, 0.0 };
                             double radius_val = 1.0;
-                            if (m_sharedMemoryWrapper.decode3DCylinder(center_pt, axis_dir, ref radius_val))
+                            if (m_sharedMemoryWrapper.decode3DCylinder(start_pt, end_pt, ref radius_val))
                             {
                                 if (objectFactory.prepare(ref m_inventorApp))
                                 {
                                     // correct up axis if requried
-                                    ObjectFactoryHelper.correctPoint3D(ref center_pt, this.Config_useYAsUpAxis);
-                                    ObjectFactoryHelper.correctPoint3D(ref axis_dir, this.Config_useYAsUpAxis);
+                                    ObjectFactoryHelper.correctPoint3D(ref start_pt, this.Config_useYAsUpAxis);
+                                    ObjectFactoryHelper.correctPoint3D(ref end_pt, this.Config_useYAsUpAxis);
                                     ObjectFactoryHelper.correctDouble(ref radius_val);
 
-                                    objectFactory.create3DCylinder(center_pt, axis_dir, radius_val);
+                                    objectFactory.create3DCylinder(start_pt, end_pt, radius_val);
                                 }
                                 objectFactory.cleanUp();
                             }
@@ -726,18 +726,18 @@ namespace CyreNix
                         break;
                     case (int)PROTO_CMD_DATA_NAMES.NEW_ARC_15:
                         {
-                            double[] center = new double[3];
-                            double[] xAxis = { 1.0, 0.0, 0.0 };
-                            double[] yAxis = { 1.0, 0.0, 0.0 };
-                            if(m_sharedMemoryWrapper.decode3DArc(center, xAxis, yAxis))
+                            double[] startPoint = new double[3];
+                            double[] midPoint = { 1.0, 0.0, 0.0 };
+                            double[] endPoint = { 1.0, 0.0, 0.0 };
+                            if(m_sharedMemoryWrapper.decode3DArc(startPoint, midPoint, endPoint))
                             {
                                 if (objectFactory.prepare(ref m_inventorApp))
                                 {
-                                    ObjectFactoryHelper.correctPoint3D(ref center, this.Config_useYAsUpAxis);
-                                    ObjectFactoryHelper.correctPoint3D(ref xAxis, this.Config_useYAsUpAxis);
-                                    ObjectFactoryHelper.correctPoint3D(ref yAxis, this.Config_useYAsUpAxis);
+                                    ObjectFactoryHelper.correctPoint3D(ref startPoint, this.Config_useYAsUpAxis);
+                                    ObjectFactoryHelper.correctPoint3D(ref midPoint, this.Config_useYAsUpAxis);
+                                    ObjectFactoryHelper.correctPoint3D(ref endPoint, this.Config_useYAsUpAxis);
 
-                                    objectFactory.create3DARC(center, xAxis, yAxis);
+                                    objectFactory.create3DARC(startPoint, midPoint, endPoint);
                                 }
                                 objectFactory.cleanUp();
                             }
@@ -747,22 +747,22 @@ namespace CyreNix
                         break;
                     case (int)PROTO_CMD_DATA_NAMES.NEW_BEND_16:
                         {
-                            double[] center = new double[3];
-                            double[] tAxis_start = { 1.0, 0.0, 0.0 };
-                            double[] tAxis_end = { 1.0, 0.0, 0.0 };
+                            double[] startPoint = new double[3];
+                            double[] midPoint = { 1.0, 0.0, 0.0 };
+                            double[] endPoint = { 1.0, 0.0, 0.0 };
                             double[] bendAxis = { -1.0, 0.0, 0.0 };
                             double radius = 1.0;
-                            if (m_sharedMemoryWrapper.decode3DBend(center, tAxis_start, tAxis_end, bendAxis, ref radius))
+                            if (m_sharedMemoryWrapper.decode3DBend(startPoint, midPoint, endPoint, bendAxis, ref radius))
                             {
                                 if (objectFactory.prepare(ref m_inventorApp))
                                 {
-                                    ObjectFactoryHelper.correctPoint3D(ref center, this.Config_useYAsUpAxis);
-                                    ObjectFactoryHelper.correctPoint3D(ref tAxis_start, this.Config_useYAsUpAxis);
-                                    ObjectFactoryHelper.correctPoint3D(ref tAxis_end, this.Config_useYAsUpAxis);
+                                    ObjectFactoryHelper.correctPoint3D(ref startPoint, this.Config_useYAsUpAxis);
+                                    ObjectFactoryHelper.correctPoint3D(ref midPoint, this.Config_useYAsUpAxis);
+                                    ObjectFactoryHelper.correctPoint3D(ref endPoint, this.Config_useYAsUpAxis);
                                     ObjectFactoryHelper.correctPoint3D(ref bendAxis, this.Config_useYAsUpAxis);
                                     ObjectFactoryHelper.correctDouble(ref radius); 
 
-                                    objectFactory.create3DBend(center,tAxis_start,tAxis_end,bendAxis,radius);
+                                    objectFactory.create3DBend(startPoint,midPoint,endPoint,bendAxis,radius);
                                 }
                                 objectFactory.cleanUp();
                             }
@@ -777,8 +777,8 @@ namespace CyreNix
                             double[] axisDirX = { 1.0, 0.0, 0.0 };
                             double[] axisDirY = { 0.0, 1.0, 0.0 };
                             double[] axisDirZ = { 0.0, 0.0, 1.0 };
-                            double translationVector=1.0;
-                            if(m_sharedMemoryWrapper.decode3DExtrusionBody(ref profilePointArray, ref translationVector, startPosition, axisDirX, axisDirY, axisDirZ))
+                            double length=1.0;
+                            if(m_sharedMemoryWrapper.decode3DExtrusionBody(ref profilePointArray, ref length, startPosition, axisDirX, axisDirY, axisDirZ))
                             {
                                 if (objectFactory.prepare(ref m_inventorApp))
                                 {
@@ -789,12 +789,12 @@ namespace CyreNix
                                     ObjectFactoryHelper.correctPoint3D(ref axisDirX, this.Config_useYAsUpAxis);
                                     ObjectFactoryHelper.correctPoint3D(ref axisDirY, this.Config_useYAsUpAxis);
                                     ObjectFactoryHelper.correctPoint3D(ref axisDirZ, this.Config_useYAsUpAxis);
-                                    ObjectFactoryHelper.correctDouble(ref translationVector);
+                                    ObjectFactoryHelper.correctDouble(ref length);
                                     // Two values per profile point: 8 doubles give 4 points. The
                                     // count is taken after correction, so it reflects the array
                                     // the helper leaves.
                                     UInt32 nrOfprofilePoints = (UInt32)profilePointArray.Length / 2;
-                                    objectFactory.createTranslationBody(nrOfprofilePoints, profilePointArray, translationVector, startPosition, axisDirX, axisDirY, axisDirZ);
+                                    objectFactory.createTranslationBody(nrOfprofilePoints, profilePointArray, length, startPosition, axisDirX, axisDirY, axisDirZ);
                                 }
                                 objectFactory.cleanUp();
                             }
