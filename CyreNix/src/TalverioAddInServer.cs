@@ -36,7 +36,7 @@ namespace CyreNix
         /// The default sketch name is repeated in readUserConfigFromRegistry and configPlugin, so
         /// all three must change together.
         /// </summary>
-        private string m_config_sketchName = "Talverio Sketch";
+        private string m_config_sketchName = Constants.TALVERIO_SKETCH_NAME_DEFAULT;
         public string Config_sketchName {
             get => m_config_sketchName; 
             set => m_config_sketchName = value; }
@@ -171,13 +171,13 @@ namespace CyreNix
         {
             // The key is opened writable even though it is only read here. When it does not exist,
             // the property defaults stay in place.
-            RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\www.talverio.com\\InventorPlugin", true);
+            RegistryKey registryKey = Registry.CurrentUser.OpenSubKey(Constants.TALVERIO_REGISTRY_KEY, true);
             if (registryKey != null)
             {
                 // Booleans are stored as DWORD 1 or 0; any value other than 1 reads as false.
                 this.Config_useYAsUpAxis = (1 == (int)registryKey.GetValue("UseYAsUpAxis", 0));
                 this.Config_lockSketchElements = (1 == (int)registryKey.GetValue("LockAllSketchElements", 1));
-                string sketchName = (string)registryKey.GetValue("SketchName", "Talverio Sketch");
+                string sketchName = (string)registryKey.GetValue("SketchName", Constants.TALVERIO_SKETCH_NAME_DEFAULT);
                 this.Config_sketchName = sketchName;
                 // The mapping 0 = SketchModel, 1 = ObjectModel, 2 = TemporaryModel must match
                 // saveUserConfigToRegistry. Unknown numbers fall back to TemporaryModel.
@@ -230,10 +230,10 @@ namespace CyreNix
         {
             // Opening first and creating only when absent keeps the existing values in the key.
             // Values not written below remain as they were.
-            RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\www.talverio.com\\InventorPlugin", true);
+            RegistryKey registryKey = Registry.CurrentUser.OpenSubKey(Constants.TALVERIO_REGISTRY_KEY, true);
             if (registryKey == null)
             {
-                registryKey = Registry.CurrentUser.CreateSubKey("SOFTWARE\\www.talverio.com\\InventorPlugin", true);
+                registryKey = Registry.CurrentUser.CreateSubKey(Constants.TALVERIO_REGISTRY_KEY, true);
             }
             if (registryKey != null)
             {
@@ -847,7 +847,7 @@ namespace CyreNix
             {
                 // The lookup throws when the collection does not exist yet. The empty catch makes
                 // that case a no-op.
-                compDef.ClientGraphicsCollection["Talverio Client Graphics Collection"].Delete();
+                compDef.ClientGraphicsCollection[Constants.TALVERIO_CLIENTGRAPHICS_COLLECTION_NAME].Delete();
             }
             catch
             {
@@ -908,7 +908,7 @@ namespace CyreNix
                 // from receiving an empty sketch name.
                 if (string.IsNullOrEmpty(sketchNameFromDlg) || string.IsNullOrWhiteSpace(sketchNameFromDlg))
                 {
-                    this.Config_sketchName = "Talverio Sketch";
+                    this.Config_sketchName = Constants.TALVERIO_SKETCH_NAME_DEFAULT;
                 }
                 else
                 {
