@@ -423,7 +423,7 @@ namespace CyreNix
                 return;
             }
             int cmdID = m_sharedMemoryWrapper.test_messageLoop();
-            if (cmdID != 0)
+            if (cmdID != (int)PROTO_CMD_DATA_NAMES.INVALID_INVALID_0)
             {
                 // select object factory to use depending on command ID and configured export type
                 ObjectFactoryBaseClass objectFactory=m_sketchObjectFactory;
