@@ -60,18 +60,24 @@ namespace shmemwrapper
     // Id of the waiting message, 0 when none waits or access is off; consumes nothing.
     public int test_messageLoop()
     {
-      return m_syocmd_reciver->waiting_message();
+      int id = m_syocmd_reciver->waiting_message();
+      if (id == 0) m_consumed = false;
+      return id;
     }
 
-    // Drops the waiting message.
+    // Drops the waiting message. The first clear after a successful decode, which consumed its
+    // message already, leaves the channel alone (unless test_messageLoop found nothing waiting in
+    // between), so a message the sender wrote after that decode is kept.
     public void clear_command_pipeline()
     {
-      m_syocmd_reciver->clear_message();
+      if (!m_consumed) m_syocmd_reciver->clear_message();
+      m_consumed = false;
     }
 
     // Each decode checks the waiting message's kind and payload size (doubles in metres, in the
-    // order of its parameters); on success it fills its outputs and consumes the message, otherwise
-    // it returns false and leaves the message.
+    // order of its parameters); on success it fills its outputs and consumes the message, so the
+    // sender may write the next one before the caller's clear_command_pipeline, which then keeps it;
+    // otherwise it returns false and leaves the message for a clear to drop.
     public bool decode3DLine(double[] start, double[] end)
     {
       uint[] uints;
@@ -215,6 +221,7 @@ namespace shmemwrapper
     private double[] _payload(PROTO_CMD_DATA_NAMES id, int fixedCount, int step, out uint[] uints)
     {
       double[] d;
+      m_consumed = false;
       if (!m_syocmd_reciver->read_message(id, out d, out uints)) return null;
       if (step == 0 ? d.Length != fixedCount : d.Length < fixedCount || (d.Length - fixedCount) % step != 0) return null;
       return d;
@@ -233,6 +240,7 @@ namespace shmemwrapper
     private bool _consumed()
     {
       clear_command_pipeline();
+      m_consumed = true;
       return true;
     }
 
@@ -260,6 +268,8 @@ namespace shmemwrapper
     #endregion
 
     private PRIVELORCommandReciever* m_syocmd_reciver;
+    // True from a successful decode until the next decode, clear, or test_messageLoop giving 0.
+    private bool m_consumed;
 
   }
 }

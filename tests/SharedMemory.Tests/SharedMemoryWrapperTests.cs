@@ -88,6 +88,19 @@ namespace SharedMemory.Tests
       Assert.Equal(1, r);
     }
 
+    // The Inventor add-in clears after every decode; a message the sender wrote after the decode must stay.
+    [Fact]
+    public void AClearAfterASuccessfulDecodeKeepsTheMessageWrittenSince()
+    {
+      Send(NEW_LINE_4, 6);
+      Assert.Equal((int)NEW_LINE_4, w.test_messageLoop());
+      Assert.True(w.decode3DLine(P(), P()));
+      Send(NEW_PLINE_5, 12);
+      Assert.Equal((int)NEW_PLINE_5, w.test_messageLoop());
+      w.clear_command_pipeline();
+      Assert.Equal((int)NEW_PLINE_5, w.test_messageLoop());
+    }
+
     [Fact]
     public void DisabledAccessSeesNothingAndDisposeReleasesCleanly()
     {
